@@ -1,0 +1,4 @@
+namespace PhoenixUpdater {
+    public partial class App {
+    }
+}
