@@ -15,11 +15,11 @@ namespace PhoenixUpdater {
 
         public ShutdownLabMaxProWindow (string applicationName, int numberInstances) {
             InitializeComponent ();
-            // The properties raise no change notification, so they must be set before the window
-            // is shown.
-            Document.DataContext = this;
+            // The properties raise no change notification, so they must be set before the
+            // DataContext, whose change reads the bindings.
             this.ApplicationName = applicationName;
             this.NumberInstances = numberInstances.ToString ();
+            Document.DataContext = this;
         }
 
         private void Window_Loaded (object sender, RoutedEventArgs e) {
