@@ -11,6 +11,8 @@ namespace PhoenixUpdater
     {
         private const int BlockSize = 512;
         protected HttpWebRequest request;
+        // HttpWebRequest.Abort no longer stops a response already being read; the read loop checks this.
+        private volatile bool aborted;
 
         public delegate void PercentageChangedDelegate(IDownloadManager This);
         public delegate void DownloadErrorDelegate(string error);
@@ -130,6 +132,7 @@ namespace PhoenixUpdater
         private void PrepareDownload(string url, string localPath)
         {
             Stopwatch = Stopwatch.StartNew();
+            aborted = false;
             request = (HttpWebRequest)WebRequest.Create(url);
             ResumeDownload(localPath);
             Percentage = 0.0;
@@ -181,6 +184,8 @@ namespace PhoenixUpdater
             byte[] block = new byte[BlockSize];
             while (true)
             {
+                if (aborted)
+                    throw new WebException("The request was aborted: The request was canceled.", WebExceptionStatus.RequestCanceled);
                 int realSize = source.Read(block, 0, BlockSize);
                 if (realSize <= 0)
                     break;
@@ -209,6 +214,7 @@ namespace PhoenixUpdater
         /// </summary>
         public void AbortDownload()
         {
+            aborted = true;
             request.Abort();
         }
 

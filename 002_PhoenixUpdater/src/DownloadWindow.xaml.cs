@@ -183,7 +183,7 @@ namespace PhoenixUpdater
         {
           if (ShutdownLabMaxProWindow.Shutdown())
           {
-            Process.Start(DestinationFilename);
+            Process.Start(new ProcessStartInfo(DestinationFilename) { UseShellExecute = true });
             this.Close();
           }
         }
