@@ -2,6 +2,7 @@ using System;
 using System.Windows.Controls;
 using PhoenixControlLibrary;
 using SharedLibrary;
+using SharedLibrary.Dbt;
 using System.Windows;
 using System.Collections.Generic;
 using PhoenixLibrary;

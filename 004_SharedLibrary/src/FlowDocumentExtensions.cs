@@ -5,13 +5,13 @@ using System.Windows.Documents;
 
 namespace SharedLibrary
 {
-    public class FlowDocumentExtensions
+    public static class FlowDocumentExtensions
     {
         /// <summary>
         /// Only Runs whose tags are keys of substitutions get new text; tags absent from
         /// substitutions are left as they are.
         /// </summary>
-        public static void UpdateFlowDocument(FlowDocumentScrollViewer viewer, Dictionary<string,string> substitutions)
+        public static void UpdateFlowDocument(this FlowDocumentScrollViewer viewer, Dictionary<string,string> substitutions)
         {
             // Establish name/Run dictionary.  Doing this will save time since sometimes there are several @A% refs inside one paragraph.
             // Finding the right run each time would require reiterating the paragraph each time.
