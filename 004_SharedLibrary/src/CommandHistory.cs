@@ -4,8 +4,8 @@ using System.Linq;
 namespace SharedLibrary
 {
     /// <summary>
-    /// The commands the user entered, oldest first, kept between sessions in a settings string.
-    /// The command entry box recalls them with the arrow keys.
+    /// The commands the user entered, oldest first, kept from one run to the next in a settings
+    /// string. The command entry box recalls them with the arrow keys.
     /// </summary>
     public static class CommandHistory
     {
@@ -55,7 +55,7 @@ namespace SharedLibrary
     }
 
     /// <summary>
-    /// The user's favourite commands, kept between sessions in a settings string.
+    /// The user's favourite commands, kept from one run to the next in a settings string.
     /// </summary>
     public static class CommandFavorites
     {
