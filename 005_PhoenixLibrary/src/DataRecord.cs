@@ -1,0 +1,92 @@
+using System;
+
+namespace PhoenixLibrary
+{
+    /// <summary>
+    /// The flags of a sample.
+    /// </summary>
+    [Flags]
+    public enum MeasurementFlags : uint
+    {
+        None = 0,
+        OverRange = 0x0001,
+        UnderRange = 0x0002,
+        OverTemp = 0x0004,
+        MissingSamples = 0x0008,
+        Condition = 0x0010,
+        Aux2 = 0x0040,
+        Trigger_Or_Sample = 0x0080,
+        Energy_Boundary = 0x0100,
+        SearchMode = 0x3000,
+    }
+
+    /// <summary>
+    /// Base of the data records, with the switches that apply to all of them.
+    /// </summary>
+    public class DataRecordBase
+    {
+        /// <summary>
+        /// Keeps each record's bytes as the meter sent them.
+        /// </summary>
+        public static bool RetainBinary { get; set; }
+
+        /// <summary>
+        /// Uses the meter's sequence id as the timestamp.
+        /// </summary>
+        public static bool TimestampsAreSeqId { get; set; }
+
+        /// <summary>
+        /// Flags ORed into every record, to try the program's reactions.
+        /// </summary>
+        public static MeasurementFlags FakeFlags { get; set; }
+
+        public string ToString_AsHex()
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>
+    /// One sample.
+    /// </summary>
+    public class DataRecordSingle : DataRecordBase
+    {
+        public DataRecordSingle(DateTime timestamp, double measurement, MeasurementFlags flags, uint period)
+        {
+            Timestamp = timestamp;
+            Measurement = measurement;
+            Flags = flags;
+            Period = period;
+        }
+
+        public DataRecordSingle(DataRecordSingle other)
+            : this(other.Timestamp, other.Measurement, other.Flags, other.Period)
+        {
+        }
+
+        public DateTime Timestamp { get; private set; }
+        public double Measurement { get; set; }
+        public MeasurementFlags Flags { get; private set; }
+
+        /// <summary>
+        /// Microseconds since the previous pulse.
+        /// </summary>
+        public uint Period { get; private set; }
+    }
+
+    /// <summary>
+    /// A sample of a quadrant sensor, with the beam position.
+    /// </summary>
+    public class DataRecordQuad : DataRecordSingle
+    {
+        public DataRecordQuad(DateTime timestamp, double measurement, MeasurementFlags flags, uint period, double x, double y)
+            : base(timestamp, measurement, flags, period)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public double X { get; private set; }
+        public double Y { get; private set; }
+    }
+}
