@@ -15,6 +15,8 @@ namespace PhoenixLibrary
             Computations = new Computations();
             DataLogger = new DataLogger();
             CreateAcquisitionParts();
+            // The meter may also be closed directly (Meter.Close), so the threads stop on its signal.
+            Meter.Closing += () => OnClosing();
         }
 
         public Meter Meter { get; private set; }
@@ -28,39 +30,58 @@ namespace PhoenixLibrary
         /// </summary>
         public event EventHandler<MeterStatus> MeterStatusChanged;
 
-        public bool IsOpen
+        internal void OnMeterStatusChanged(MeterStatus status)
         {
-            get { throw new NotImplementedException(); }
+            MeterStatusChanged?.Invoke(this, status);
         }
 
+        /// <summary>
+        /// After a meter is opened, e.g. to start polling.
+        /// </summary>
+        partial void OnOpened();
+
+        /// <summary>
+        /// Before the meter's channel closes, e.g. to stop the threads that use it.
+        /// </summary>
+        partial void OnClosing();
+
+        public bool IsOpen
+        {
+            get { return Meter.IsOpen; }
+        }
+
+        /// <summary>
+        /// The attached sensor; a sensor of type NoSensor when there is none.
+        /// </summary>
         public Sensor SelectedSensor
         {
-            get { throw new NotImplementedException(); }
+            get { return Meter.Sensor; }
         }
 
         public SensorType SelectedSensorType
         {
-            get { throw new NotImplementedException(); }
+            get { return SelectedSensor.SensorType; }
         }
 
         public OperatingMode OperatingMode
         {
-            get { throw new NotImplementedException(); }
-            set { throw new NotImplementedException(); }
+            get { return Meter.OperatingMode; }
+            set { Meter.OperatingMode = value; }
         }
 
         /// <summary>
-        /// Opens the channel and reads the meter's identity, sensor and settings; throws when no
-        /// meter answers.
+        /// Opens the channel and reads the meter's identity, sensor and settings; throws when the
+        /// port cannot be opened or no meter answers.
         /// </summary>
         public void Open(Channel_SerialPort channel)
         {
-            throw new NotImplementedException();
+            Meter.Open(channel);
+            OnOpened();
         }
 
         public void Close()
         {
-            throw new NotImplementedException();
+            Meter.Close();
         }
     }
 }

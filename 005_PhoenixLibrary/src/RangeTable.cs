@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace PhoenixLibrary
 {
@@ -10,14 +11,24 @@ namespace PhoenixLibrary
     /// </summary>
     public class RangeTable : IEnumerable<double>
     {
+        private readonly double[] ranges;
+
+        internal RangeTable(double[] ranges)
+        {
+            this.ranges = ranges;
+        }
+
+        /// <summary>
+        /// The largest range; 0 for an empty table.
+        /// </summary>
         public double Maximum
         {
-            get { throw new NotImplementedException(); }
+            get { return ranges.Length == 0 ? 0 : ranges.Max(); }
         }
 
         public IEnumerator<double> GetEnumerator()
         {
-            throw new NotImplementedException();
+            return ((IEnumerable<double>)ranges).GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

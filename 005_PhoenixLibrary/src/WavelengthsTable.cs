@@ -1,16 +1,33 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace PhoenixLibrary
 {
     /// <summary>
-    /// The sensor's wavelengths (nm): its calibrated entries and those the user added.
+    /// The sensor's wavelengths (nm): its calibrated entries and those the user added. The meter
+    /// keeps the table; Add and Remove change it there.
     /// </summary>
     public class WavelengthsTable
     {
+        private readonly Meter meter;
+        private readonly uint[] calibrated;
+        private readonly uint minimum;
+        private readonly uint maximum;
+        private uint[] added;
+
+        internal WavelengthsTable(Meter meter, uint[] calibrated, uint[] added, uint minimum, uint maximum)
+        {
+            this.meter = meter;
+            this.calibrated = calibrated;
+            this.added = added;
+            this.minimum = minimum;
+            this.maximum = maximum;
+        }
+
         public IEnumerable<uint> Ordered
         {
-            get { throw new NotImplementedException(); }
+            get { return calibrated.Concat(added).Distinct().OrderBy(wavelength => wavelength); }
         }
 
         /// <summary>
@@ -18,17 +35,20 @@ namespace PhoenixLibrary
         /// </summary>
         public bool IsAdded(uint wavelength)
         {
-            throw new NotImplementedException();
+            return added.Contains(wavelength);
         }
 
+        /// <summary>
+        /// The entry nearest to the wavelength; the lower one of two as near.
+        /// </summary>
         public uint FindClosest(uint wavelength)
         {
-            throw new NotImplementedException();
+            return Ordered.OrderBy(entry => Math.Abs((long)entry - wavelength)).FirstOrDefault();
         }
 
         public bool Contains(uint wavelength)
         {
-            throw new NotImplementedException();
+            return calibrated.Contains(wavelength) || added.Contains(wavelength);
         }
 
         /// <summary>
@@ -36,17 +56,17 @@ namespace PhoenixLibrary
         /// </summary>
         public bool ValidRange(uint wavelength)
         {
-            throw new NotImplementedException();
+            return wavelength >= minimum && wavelength <= maximum;
         }
 
         public void Add(uint wavelength)
         {
-            throw new NotImplementedException();
+            added = meter.ChangeUserWavelengths(SCPI.WavelengthAdd, wavelength);
         }
 
         public void Remove(uint wavelength)
         {
-            throw new NotImplementedException();
+            added = meter.ChangeUserWavelengths(SCPI.WavelengthDelete, wavelength);
         }
     }
 }
