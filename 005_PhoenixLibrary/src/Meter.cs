@@ -724,7 +724,7 @@ namespace PhoenixLibrary
         }
 
         /// <summary>
-        /// True when AreaCorrectionValue is a diameter in mm, false when it is an area in cm².
+        /// True when AreaCorrectionValue is a diameter in mm, false when it is an area in mm².
         /// </summary>
         public bool AreaCorrectionIsDiameter
         {
@@ -749,11 +749,11 @@ namespace PhoenixLibrary
         }
 
         /// <summary>
-        /// The area in cm² of a circle of the diameter in mm.
+        /// The area in mm² of a circle of the diameter in mm.
         /// </summary>
         private static double AreaOfDiameter(double diameter)
         {
-            return Math.PI * diameter * diameter / 400;
+            return Math.PI * diameter * diameter / 4;
         }
 
         public string AreaCorrectionValue_Validate(string text)
@@ -776,7 +776,7 @@ namespace PhoenixLibrary
             {
                 return InRange(value, limits[0], limits[1], "The diameter must be between {0} and {1} mm");
             }
-            return InRange(value, AreaOfDiameter(limits[0]), AreaOfDiameter(limits[1]), "The area must be between {0} and {1} cm²");
+            return InRange(value, AreaOfDiameter(limits[0]), AreaOfDiameter(limits[1]), "The area must be between {0} and {1} mm²");
         }
 
         private static string InRange(double value, double minimum, double maximum, string message)

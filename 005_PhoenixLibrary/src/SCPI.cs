@@ -39,7 +39,7 @@ using System.Linq;
 //   CONF:WAV:USER:ADD n    adds one; CONF:WAV:USER:DEL n removes one
 //   CONF:WAV:LIM?          min,max nm
 //   CONF:AREA              area correction on (1) or off (0)
-//   CONF:AREA:DIAM         1: CONF:AREA:VAL is a diameter in mm; 0: an area in cm²
+//   CONF:AREA:DIAM         1: CONF:AREA:VAL is a diameter in mm; 0: an area in mm²
 //   CONF:AREA:VAL          the correction value
 //   CONF:AREA:DIAM:LIM?    min,max diameter in mm (the area limits follow from them)
 //   CONF:GAIN, CONF:GAIN:FACT   gain compensation on/off, and its factor (0.001 to 1000)

@@ -1,0 +1,221 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using PhoenixLibrary;
+using SharedLibrary;
+using Xunit;
+
+namespace PhoenixTests
+{
+    /// <summary>
+    /// The meter on a serial line: the library against the meter stand-in.
+    /// </summary>
+    [Collection("Meter")]
+    public class MeterTests
+    {
+        private readonly MeterFixture fixture;
+
+        public MeterTests(MeterFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        [Fact]
+        public void OpenReadsIdentityAndSensorAndCloseEndsIt()
+        {
+            var phoenixMeter = fixture.Open();
+            Assert.True(phoenixMeter.IsOpen);
+            Assert.Equal("PX-2", phoenixMeter.Meter.SystemType);
+            Assert.Equal(SensorType.PmPro, phoenixMeter.SelectedSensorType);
+            Assert.Equal("FT-10", phoenixMeter.SelectedSensor.ModelName);
+            Assert.True(phoenixMeter.Meter.HasSensor && phoenixMeter.Meter.IsDualSpeed);
+            Assert.False(phoenixMeter.Meter.ObsoleteHardwareOrFirmware());
+
+            phoenixMeter.Close();
+            Assert.False(phoenixMeter.IsOpen);
+            Assert.False(phoenixMeter.Meter.HasSensor);
+        }
+
+        [Fact]
+        public void SettingsReachTheMeterAndAreReadAtTheNextOpen()
+        {
+            var phoenixMeter = fixture.Open();
+            var meter = phoenixMeter.Meter;
+            meter.SelectedRange = 1;
+            meter.WavelengthCorrection = 532;
+            meter.TriggerLevel = 0.5;
+            meter.AreaCorrection_Enabled = true;
+            meter.AreaCorrectionValue = 2;
+            meter.AreaCorrectionIsDiameter = true;
+            // The meter keeps the level as a percent of the range.
+            Assert.Equal(50, meter.TriggerLevelPercent, 6);
+            phoenixMeter.Close();
+
+            meter = fixture.Open(factorySettings: false).Meter;
+            Assert.Equal(1, meter.SelectedRange);
+            Assert.Equal(532u, meter.WavelengthCorrection);
+            Assert.Equal(0.5, meter.TriggerLevel, 6);
+            Assert.True(meter.AreaCorrection_Enabled && meter.AreaCorrectionIsDiameter);
+            Assert.Equal(2, meter.AreaCorrectionValue);
+            meter.Close();
+        }
+
+        [Fact]
+        public void AnOutOfRangeTriggerLevelIsRefusedWithItsMessage()
+        {
+            var meter = fixture.Open().Meter;
+            meter.SelectedRange = 1;
+            double level = meter.TriggerLevel;
+
+            Assert.Contains("between", meter.TriggerLevel_Validate("99"));
+            Assert.Null(meter.TriggerLevel_Validate("0.5"));
+            var refusal = Assert.Throws<MeterException>(() => meter.TriggerLevel = 99);
+            Assert.Contains("between", refusal.Message);
+            Assert.Equal(level, meter.TriggerLevel);
+            meter.Close();
+        }
+
+        [Fact]
+        public void WavelengthsAreAddedAndRemoved()
+        {
+            var meter = fixture.Open().Meter;
+            var table = meter.WavelengthsTable;
+            table.Add(808);
+            Assert.True(table.Contains(808) && table.IsAdded(808));
+            Assert.Contains(808u, table.Ordered);
+            Assert.Throws<MeterException>(() => table.Add(808));
+
+            table.Remove(808);
+            Assert.False(table.Contains(808));
+            // A calibrated wavelength cannot be removed.
+            Assert.Throws<MeterException>(() => table.Remove(1064));
+            meter.Close();
+        }
+
+        [Fact]
+        public void SendCommandWritesTheExchangeToTheTranscriptAndNotesTheChange()
+        {
+            var meter = fixture.Open().Meter;
+            meter.GetAndClearPendingChanges();
+            TraceLogger.TranscriptBuffer = new TranscriptBuffer();
+            try
+            {
+                meter.SendCommand("CONF:WAV 355");
+                meter.SendCommand("BOGUS");
+                string transcript = TraceLogger.TranscriptBuffer.Contents;
+                Assert.Contains("> CONF:WAV 355\n< OK", transcript);
+                Assert.Contains("> BOGUS\n< ERR 100", transcript);
+            }
+            finally
+            {
+                TraceLogger.TranscriptBuffer = null;
+            }
+            Assert.Equal(355u, meter.WavelengthCorrection);
+            Assert.True((meter.GetAndClearPendingChanges() & PropertyChangedType.OperationSettingsChanged) != 0);
+            meter.Close();
+        }
+
+        [Fact]
+        public void ASettingMadeWithNoMeterOpenIsSentAtOpen()
+        {
+            var phoenixMeter = fixture.Open();
+            phoenixMeter.Close();
+            phoenixMeter.Meter.UploadSequenceIDs = true;
+
+            phoenixMeter.Open(new Channel_SerialPort(fixture.PortName));
+            Assert.True(phoenixMeter.Meter.UploadSequenceIDs);
+            phoenixMeter.Close();
+        }
+
+        [Fact]
+        public void OpeningAPortThatDoesNotExistThrowsAndLeavesAClosedMeter()
+        {
+            var phoenixMeter = new PhoenixMeter();
+            Assert.ThrowsAny<Exception>(() => phoenixMeter.Open(new Channel_SerialPort("/nonexistent/port")));
+            Assert.False(phoenixMeter.IsOpen);
+            phoenixMeter.Close();
+            Assert.Equal(OperatingMode.Power, phoenixMeter.Meter.OperatingMode);
+        }
+    }
+
+    /// <summary>
+    /// The rules that typed text, answers and ports go through.
+    /// </summary>
+    public class MeterRulesTests
+    {
+        [Theory]
+        [InlineData("12", true, 12u)]
+        [InlineData(" 7 ", true, 7u)]
+        [InlineData("-1", false, 0u)]
+        [InlineData("1.5", false, 0u)]
+        [InlineData("abc", false, 0u)]
+        public void FromUserReadsWholeNumbers(string text, bool ok, uint expected)
+        {
+            uint value;
+            Assert.Equal(ok, FromUser.UInt32(text, out value));
+            Assert.Equal(expected, value);
+        }
+
+        [Fact]
+        public void FromUserReadsRealsInTheUsersCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1.5, FromUser.Real("1,5"));
+                Assert.Throws<FormatException>(() => FromUser.Real("x"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void ValidatorsAcceptGoodTextAndExplainTheRest()
+        {
+            uint whole;
+            double real;
+            Assert.Null(Validate.UInt_GZ("5", out whole));
+            Assert.NotNull(Validate.UInt_GZ("0", out whole));
+            Assert.NotNull(Validate.UInt_GZ("five", out whole));
+            Assert.Null(Validate.UInt32("1000", 1000));
+            Assert.NotNull(Validate.UInt32("1001", 1000));
+            Assert.Null(Validate.Real_GZ("0.5", out real));
+            Assert.NotNull(Validate.Real_GZ("0", out real));
+            Assert.Equal("1064", Validate.StripSuffix("1064 nm"));
+            Assert.Null(Meter.GainCompensationFactor_Validate("2"));
+            Assert.NotNull(Meter.GainCompensationFactor_Validate("0"));
+            Assert.Equal(0.002, ScaleFactor.Parse("2m"), 12);
+            Assert.False(ScaleFactor.TryParse("2x", out real));
+        }
+
+        [Theory]
+        [InlineData("NA", true)]
+        [InlineData(" NA ", true)]
+        [InlineData("12", false)]
+        [InlineData(null, false)]
+        public void ScpiKnowsTheNotAvailableAnswer(string answer, bool isNA)
+        {
+            Assert.Equal(isNA, SCPI.IsNA(answer));
+        }
+
+        [Fact]
+        public void PortManagerPicksTheLastUsbPortOtherThanTheOneThatFailed()
+        {
+            var ports = new[]
+            {
+                new ComPortInfo("COM1", null, null),
+                new ComPortInfo("COM10", @"USB\VID_0403&PID_6001\A1", null),
+                new ComPortInfo("COM3", @"USB\VID_0403&PID_6001\B2", null),
+            };
+            var portManager = new PortManager(() => ports);
+            Assert.Equal("COM10", portManager.FindQualifiedCandidateName(null));
+            Assert.Equal("COM3", portManager.FindQualifiedCandidateName("COM10"));
+            Assert.Null(new PortManager(() => ports.Take(1)).FindQualifiedCandidateName(null));
+            Assert.True(ports[1].SameHardwareId(@"\\?\USB#VID_0403&PID_6001#A1#{a5dcbf10-6530-11d2-901f-00c04fb951ed}"));
+            Assert.False(ports[2].SameHardwareId(@"\\?\USB#VID_0403&PID_6001#A1#{a5dcbf10-6530-11d2-901f-00c04fb951ed}"));
+        }
+    }
+}
