@@ -11,6 +11,6 @@ namespace PhoenixControlLibrary
         Tuning,
         Trend,
         Histogram,
-        Position
+        Stability
     }
 }

@@ -26,7 +26,7 @@ namespace PhoenixControlLibrary
 		string Category;
 		
 		//  If isTerminating is true, then we cannot continue and the NoRecovery message is shown
-		public UnexpectedErrorWindow(string category, Exception exception, bool isTerminating)
+		public UnexpectedErrorWindow(string category, Exception exception, bool isTerminating = false)
 		{
 			InitializeComponent();
 			// The category is shown at once and also kept for the saved report and the debug

@@ -33,7 +33,7 @@ namespace PhoenixLibrary
         /// <summary>
         /// Rows for the overview grid.
         /// </summary>
-        public object OverviewDataView
+        public System.Collections.IEnumerable OverviewDataView
         {
             get { throw new NotImplementedException(); }
         }
@@ -41,7 +41,7 @@ namespace PhoenixLibrary
         /// <summary>
         /// Rows for the results grid.
         /// </summary>
-        public object ResultsDataView
+        public System.Collections.IEnumerable ResultsDataView
         {
             get { throw new NotImplementedException(); }
         }
