@@ -35,8 +35,14 @@ namespace PhoenixLibrary
 
         public string Settings
         {
-            get { throw new NotImplementedException(); }
-            set { throw new NotImplementedException(); }
+            get
+            {
+                return KeyValueSettings.Join(("First", First), ("Last", Last), ("Lower", Lower), ("Upper", Upper));
+            }
+            set
+            {
+                KeyValueSettings.Apply(value, v => Set(v.Get("First", First), v.Get("Last", Last), v.Get("Lower", Lower), v.Get("Upper", Upper)));
+            }
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace PhoenixLibrary
 {
@@ -40,9 +41,22 @@ namespace PhoenixLibrary
         /// </summary>
         public static MeasurementFlags FakeFlags { get; set; }
 
+        /// <summary>
+        /// The record as the meter sent it; the acquisition keeps it only when RetainBinary is set.
+        /// </summary>
+        internal byte[] Binary { get; set; }
+
+        /// <summary>
+        /// The kept bytes, or else the record's fields, as hex.
+        /// </summary>
         public string ToString_AsHex()
         {
-            throw new NotImplementedException();
+            return Binary != null ? BitConverter.ToString(Binary).Replace('-', ' ') : FieldsAsHex();
+        }
+
+        protected virtual string FieldsAsHex()
+        {
+            return "";
         }
     }
 
@@ -55,7 +69,7 @@ namespace PhoenixLibrary
         {
             Timestamp = timestamp;
             Measurement = measurement;
-            Flags = flags;
+            Flags = flags | FakeFlags;
             Period = period;
         }
 
@@ -72,6 +86,18 @@ namespace PhoenixLibrary
         /// Microseconds since the previous pulse.
         /// </summary>
         public uint Period { get; private set; }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm:ss.ffffff} {1:G6} Flags 0x{2:X4} Period {3} us",
+                Timestamp, Measurement, (uint)Flags, Period);
+        }
+
+        protected override string FieldsAsHex()
+        {
+            return string.Format("{0:X16} {1:X16} {2:X8} {3:X8}",
+                Timestamp.Ticks, BitConverter.DoubleToInt64Bits(Measurement), (uint)Flags, Period);
+        }
     }
 
     /// <summary>

@@ -16,20 +16,22 @@ namespace PhoenixLibrary
             return string.Equals(Path.GetExtension(filename), ".csv", StringComparison.OrdinalIgnoreCase);
         }
 
-        public BufferBounds BufferBounds
+        public Header()
         {
-            get { throw new NotImplementedException(); }
+            BufferBounds = new BufferBounds();
+            BufferPosition = new BufferPosition();
         }
 
+        public BufferBounds BufferBounds { get; private set; }
+
+        /// <summary>
+        /// Copies the bounds, so later moves of the cursors do not change the saved selection.
+        /// </summary>
         public void SetBufferBounds(BufferBounds bounds)
         {
-            throw new NotImplementedException();
+            BufferBounds.Set(bounds);
         }
 
-        public BufferPosition BufferPosition
-        {
-            get { throw new NotImplementedException(); }
-            set { throw new NotImplementedException(); }
-        }
+        public BufferPosition BufferPosition { get; set; }
     }
 }

@@ -1,4 +1,4 @@
-using System;
+using PhoenixLibrary.ImportExport;
 
 namespace PhoenixLibrary
 {
@@ -13,7 +13,8 @@ namespace PhoenixLibrary
         /// </summary>
         public void Import(string filename)
         {
-            throw new NotImplementedException();
+            // The same buffer object stays, so Meter and the panels keep their reference to it.
+            CaptureBuffer.Replace(ImporterExporter.Read(filename));
         }
 
         /// <summary>
@@ -22,7 +23,7 @@ namespace PhoenixLibrary
         /// </summary>
         public void Export(string filename, bool selectionOnly)
         {
-            throw new NotImplementedException();
+            new Exporter(filename, CaptureBuffer).Export(selectionOnly);
         }
     }
 }

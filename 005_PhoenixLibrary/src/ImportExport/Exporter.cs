@@ -16,9 +16,17 @@ namespace PhoenixLibrary.ImportExport
         public string Filename { get; private set; }
         public CaptureBuffer Buffer { get; private set; }
 
+        /// <summary>
+        /// The buffer then names the file; a whole buffer written out has nothing unsaved.
+        /// </summary>
         public void Export(bool selectionOnly)
         {
-            throw new NotImplementedException();
+            ImporterExporter.Write(Filename, Buffer, selectionOnly);
+            Buffer.Filename = Filename;
+            if (!selectionOnly)
+            {
+                Buffer.HasUnsavedData = false;
+            }
         }
     }
 }
