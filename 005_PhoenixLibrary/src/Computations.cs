@@ -25,21 +25,24 @@ namespace PhoenixLibrary
 
         public double EnergyBaselineLevel
         {
-            get { throw new NotImplementedException(); }
-        }
-
-        public bool SelectionActive
-        {
-            get { throw new NotImplementedException(); }
-            set { throw new NotImplementedException(); }
+            get { return PulseAnalysisOptions.EnergyBaseline; }
         }
 
         /// <summary>
-        /// Recomputes over the buffer's part inside BufferBounds.
+        /// The trend's selection cursors are shown; the analysis needs them.
+        /// </summary>
+        public bool SelectionActive { get; set; }
+
+        /// <summary>
+        /// Recomputes over the buffer's part inside BufferBounds: the pulse analysis runs while it
+        /// is enabled and a selection is active.
         /// </summary>
         public void AttachCaptureBuffer(CaptureBuffer buffer)
         {
-            throw new NotImplementedException();
+            if (SelectionActive && PulseAnalysisOptions.PulseAnalysisEnabled)
+            {
+                PulseAnalyzer.Analyze(buffer.Slice(BufferBounds));
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
-using System;
+using System.IO;
+using Microsoft.Win32;
 
 namespace PhoenixLibrary.ImportExport
 {
@@ -7,6 +8,9 @@ namespace PhoenixLibrary.ImportExport
     /// </summary>
     public class ExportDialog
     {
+        // The extension of each filter, in the order of Filter (FilterIndex counts from 1).
+        private static readonly string[] Extensions = { ".csv", ".tsv", ".txt" };
+
         public string Title { get; set; }
         public string InitialDirectory { get; set; }
         public string FileName { get; set; }
@@ -17,12 +21,30 @@ namespace PhoenixLibrary.ImportExport
         /// </summary>
         public string TrueFileNameWithCorrectExtension
         {
-            get { throw new NotImplementedException(); }
+            get
+            {
+                string extension = Extensions[FilterIndex >= 1 && FilterIndex <= Extensions.Length ? FilterIndex - 1 : 0];
+                return Path.ChangeExtension(FileName, extension);
+            }
         }
 
         public bool? ShowDialog()
         {
-            throw new NotImplementedException();
+            var dialog = new SaveFileDialog
+            {
+                Title = Title,
+                InitialDirectory = InitialDirectory,
+                FileName = FileName,
+                Filter = "Comma-Separated Files (*.csv)|*.csv|Tab-Separated Files (*.tsv)|*.tsv|Tab-Separated Files (*.txt)|*.txt",
+                FilterIndex = FilterIndex,
+                DefaultExt = ImporterExporter.DefaultExtension,
+                AddExtension = true,
+                OverwritePrompt = true,
+            };
+            bool? result = dialog.ShowDialog();
+            FileName = dialog.FileName;
+            FilterIndex = dialog.FilterIndex;
+            return result;
         }
     }
 }
