@@ -132,7 +132,7 @@ namespace PhoenixLibrary
         /// <summary>
         /// Rows for the overview grid: one quantity each, with its value over the pulses.
         /// </summary>
-        public object OverviewDataView
+        public System.Collections.IEnumerable OverviewDataView
         {
             get
             {
@@ -156,7 +156,7 @@ namespace PhoenixLibrary
         /// <summary>
         /// Rows for the results grid: one pulse each.
         /// </summary>
-        public object ResultsDataView
+        public System.Collections.IEnumerable ResultsDataView
         {
             get
             {
