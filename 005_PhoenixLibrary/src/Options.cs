@@ -55,7 +55,7 @@ namespace PhoenixLibrary
         /// </summary>
         public static OperatingModeOption[] SensorOptions(Meter meter)
         {
-            throw new NotImplementedException();
+            return meter.AllowedOperatingModes.Select(mode => Find(All, mode)).ToArray();
         }
 
         /// <summary>
@@ -265,32 +265,43 @@ namespace PhoenixLibrary
     /// </summary>
     public class RangeOptions : List<RangeOption>
     {
+        private const string AutoName = "Auto";
+
         /// <summary>
-        /// The choices with no sensor.
+        /// The choices with no sensor: auto range alone.
         /// </summary>
         public RangeOptions()
         {
-            throw new NotImplementedException();
+            Add(new RangeOption(0, AutoName));
         }
 
+        /// <summary>
+        /// One choice per entry of the table, in its order; the entry 0 is auto range.
+        /// </summary>
         public RangeOptions(RangeTable rangeTable, Units units)
         {
-            throw new NotImplementedException();
+            foreach (double range in rangeTable)
+            {
+                Add(new RangeOption(range, range == 0 ? AutoName : ValueFormatter.FormatWithSuffix(range, units)));
+            }
         }
 
         public RangeOption Default
         {
-            get { throw new NotImplementedException(); }
+            get { return this.FirstOrDefault(); }
         }
 
         public RangeOption MaxRange
         {
-            get { throw new NotImplementedException(); }
+            get { return this.OrderBy(option => option.Value).LastOrDefault(); }
         }
 
+        /// <summary>
+        /// Null for a range that is not in the list.
+        /// </summary>
         public RangeOption GetOption(double range)
         {
-            throw new NotImplementedException();
+            return this.FirstOrDefault(option => option.Value == range);
         }
     }
 
@@ -321,7 +332,8 @@ namespace PhoenixLibrary
         /// </summary>
         public WavelengthOptions(List<uint> wavelengths, uint selected)
         {
-            throw new NotImplementedException();
+            AddRange(wavelengths.Select(wavelength => new WavelengthOption(wavelength, wavelength + " nm")));
+            SelectedWavelength = selected == 0 ? this.FirstOrDefault() : GetOption(selected);
         }
 
         public object Selected
@@ -331,9 +343,12 @@ namespace PhoenixLibrary
 
         public WavelengthOption SelectedWavelength { get; private set; }
 
+        /// <summary>
+        /// Null for a wavelength that is not in the list.
+        /// </summary>
         public WavelengthOption GetOption(uint wavelength)
         {
-            throw new NotImplementedException();
+            return this.FirstOrDefault(option => option.Value == wavelength);
         }
     }
 }

@@ -54,12 +54,16 @@ namespace PhoenixLibrary
         public PhysicalUnits PhysicalUnits { get; private set; }
         public bool AreaCorrection { get; private set; }
 
+        // Name and symbol of each PhysicalUnits value, in its order.
+        private static readonly string[] Names = { "", "Watts", "Joules", "Volts", "Seconds", "Hertz" };
+        private static readonly string[] Symbols = { "", "W", "J", "V", "s", "Hz" };
+
         /// <summary>
-        /// The unit's name, for titles.
+        /// The unit's name, for titles, e.g. "Watts/cm²".
         /// </summary>
         public string Verbose
         {
-            get { throw new NotImplementedException(); }
+            get { return Names[(int)PhysicalUnits] + Modifier; }
         }
 
         /// <summary>
@@ -67,7 +71,7 @@ namespace PhoenixLibrary
         /// </summary>
         public string ShortName
         {
-            get { throw new NotImplementedException(); }
+            get { return Symbols[(int)PhysicalUnits]; }
         }
 
         /// <summary>
@@ -75,15 +79,15 @@ namespace PhoenixLibrary
         /// </summary>
         public string Modifier
         {
-            get { throw new NotImplementedException(); }
+            get { return AreaCorrection && PhysicalUnits != PhysicalUnits.None ? "/cm²" : ""; }
         }
 
         /// <summary>
-        /// What follows a value.
+        /// What follows a value and its SI prefix, e.g. "W/cm²".
         /// </summary>
         public string Suffix
         {
-            get { throw new NotImplementedException(); }
+            get { return ShortName + Modifier; }
         }
     }
 }
