@@ -8,7 +8,7 @@ namespace PhoenixControlLibrary
     /// </summary>
     public class ErrorLogWindow : TranscriptWindow
     {
-        public ErrorLogWindow(ErrorLogger errorLogger) : base(new SharedLibrary.TranscriptBuffer())
+        public ErrorLogWindow(ErrorLogger errorLogger) : base(errorLogger.TranscriptBuffer)
         {
             Title = "Error Log";
         }

@@ -392,6 +392,11 @@ namespace PhoenixControlLibrary
             // dialog.
             OnOptionsChanged(true);
         }
+        //--------------------------------------------------------------------------------
+        private void SaveResultsButton_Click(object sender, RoutedEventArgs e)
+        {
+            new PulseAnalysisWriteReportDialog(PhoenixMeter).ShowDialog();
+        }
 
         #region Diagnostics
         //--------------------------------------------------------------------------------

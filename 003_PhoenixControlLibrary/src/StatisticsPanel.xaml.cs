@@ -90,9 +90,18 @@ namespace PhoenixControlLibrary
             ClearStats();
         }
 
+        /// <summary>
+        /// Empties the statistics too, so nothing of an earlier run shows in the next one.
+        /// </summary>
         public void ClearStats()
         {
-            foreach (var section in Sections)
+            ServiceLocator.Statistics.Clear();
+            Blank(Sections);
+        }
+
+        private static void Blank(IEnumerable<StatisticsPanelSection> sections)
+        {
+            foreach (var section in sections)
             {
                 foreach (LabeledValue labeledValue in section.Labels.Values)
                 {
@@ -114,33 +123,38 @@ namespace PhoenixControlLibrary
             }
         }
 
+        /// <summary>
+        /// Shows the program's statistics, which it loads from the buffer, or from the pulse
+        /// energies in LPEM mode.
+        /// </summary>
         public void UpdateStats()
         {
-            ClearStats();
-            if (CaptureBuffer == null)
+            Blank(Sections);
+            Units units = ServiceLocator.Meter.LPEM_Mode_IsSelected ? Units.Joules : Units;
+            ShowStatistics(ServiceLocator.Statistics, units, StatCount, StatMean, StatMin, StatMax, StatStddev);
+            Statistics statistics = ServiceLocator.Statistics;
+            if (statistics.Count > 0)
             {
-                return;
+                StatSpread.Value = (statistics.Maximum - statistics.Minimum).FormatWithSuffix(units);
             }
-            // In LPEM mode the buffer's statistics are those of its pulse energies.
-            IEnumerable<DataRecordSingle> records = CaptureBuffer;
-            Units units = Units;
-            if (ServiceLocator.Meter.LPEM_Mode_IsSelected)
+            if (CaptureBuffer != null && CaptureBuffer.Count > 0)
             {
-                records = CaptureBuffer.EnergyRecords.Data;
-                units = Units.Joules;
-            }
-            var summary = new RecordSummary(records);
-            StatCount.Value = ValueFormatter.Format(summary.Count);
-            if (summary.Count > 0)
-            {
-                StatMean.Value = summary.Mean.FormatWithSuffix(units);
-                StatMin.Value = summary.Minimum.FormatWithSuffix(units);
-                StatMax.Value = summary.Maximum.FormatWithSuffix(units);
-                StatStddev.Value = summary.StandardDeviation.FormatWithSuffix(units);
-                StatSpread.Value = (summary.Maximum - summary.Minimum).FormatWithSuffix(units);
-                StatDuration.Value = summary.Duration.TotalSeconds.FormatWithSuffix(Units.Seconds);
+                StatDuration.Value = (CaptureBuffer.Last.Timestamp - CaptureBuffer.First.Timestamp).TotalSeconds.FormatWithSuffix(Units.Seconds);
             }
             UpdateSelection();
+        }
+
+        private static void ShowStatistics(Statistics statistics, Units units, LabeledValue count, LabeledValue mean,
+                                           LabeledValue minimum, LabeledValue maximum, LabeledValue deviation)
+        {
+            count.Value = ValueFormatter.Format(statistics.Count);
+            if (statistics.Count > 0)
+            {
+                mean.Value = statistics.Mean.FormatWithSuffix(units);
+                minimum.Value = statistics.Minimum.FormatWithSuffix(units);
+                maximum.Value = statistics.Maximum.FormatWithSuffix(units);
+                deviation.Value = statistics.StandardDeviation.FormatWithSuffix(units);
+            }
         }
 
         /// <summary>
@@ -148,15 +162,9 @@ namespace PhoenixControlLibrary
         /// </summary>
         private void UpdateSelection()
         {
-            foreach (var section in new[] { PanelSettings.Bounds, PanelSettings.Selection, PanelSettings.Analysis })
-            {
-                foreach (LabeledValue labeledValue in section.Labels.Values)
-                {
-                    labeledValue.Value = "";
-                }
-            }
+            Blank(new[] { PanelSettings.Bounds, PanelSettings.Selection, PanelSettings.Analysis });
             Computations computations = ServiceLocator.Computations;
-            if (CaptureBuffer == null || computations == null || !computations.SelectionActive)
+            if (CaptureBuffer == null || !computations.SelectionActive)
             {
                 return;
             }
@@ -167,21 +175,15 @@ namespace PhoenixControlLibrary
             BoundsLower.Value = bounds.Lower.FormatWithSuffix(Units);
             BoundsUpper.Value = bounds.Upper.FormatWithSuffix(Units);
 
-            var summary = new RecordSummary(CaptureBuffer.Slice(bounds));
-            SelectionCount.Value = ValueFormatter.Format(summary.Count);
-            if (summary.Count > 0)
-            {
-                SelectionMean.Value = summary.Mean.FormatWithSuffix(Units);
-                SelectionMin.Value = summary.Minimum.FormatWithSuffix(Units);
-                SelectionMax.Value = summary.Maximum.FormatWithSuffix(Units);
-                SelectionStddev.Value = summary.StandardDeviation.FormatWithSuffix(Units);
-            }
+            var selection = new Statistics();
+            selection.AddRange(CaptureBuffer.Slice(bounds));
+            ShowStatistics(selection, Units, SelectionCount, SelectionMean, SelectionMin, SelectionMax, SelectionStddev);
 
-            if (!ServiceLocator.PulseAnalysisOptions.PulseAnalysisEnabled || computations.PulseAnalysisResults == null)
+            PulseAnalysisResults results = computations.PulseAnalysisResults;
+            if (!ServiceLocator.PulseAnalysisOptions.PulseAnalysisEnabled || results == null)
             {
                 return;
             }
-            PulseAnalysisResults results = computations.PulseAnalysisResults;
             var pulses = results.Pulses.ToList();
             PulseCount.Value = ValueFormatter.Format(pulses.Count);
             if (pulses.Count > 0)

@@ -1260,5 +1260,20 @@ namespace PhoenixControlLibrary
         }
 
         #endregion
+
+        #region Pulse analysis menu
+        private void PulseAnalysisExportResults_MenuItem_Click(Object sender, RoutedEventArgs e)
+        {
+            new PulseAnalysisWriteReportDialog(PhoenixMeter).ShowDialog();
+        }
+
+        /// <summary>
+        /// The settings service is the program's one settings window, which closing only hides.
+        /// </summary>
+        private void PulseAnalysisSettings_MenuItem_Click(Object sender, RoutedEventArgs e)
+        {
+            (PulseAnalysisSettingsService as Window)?.Show();
+        }
+        #endregion
     }
 }
