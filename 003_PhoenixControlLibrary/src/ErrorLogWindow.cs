@@ -1,9 +1,10 @@
+using System.Windows;
 using PhoenixLibrary;
 
 namespace PhoenixControlLibrary
 {
     /// <summary>
-    /// The errors the program reported, shown as a transcript of the ErrorLogger's text. It has
+    /// The errors the program reported, shown as a transcript of the ErrorLogger's lines. It has
     /// no XAML of its own: TranscriptWindow.xaml supplies the window.
     /// </summary>
     public class ErrorLogWindow : TranscriptWindow
@@ -11,6 +12,8 @@ namespace PhoenixControlLibrary
         public ErrorLogWindow(ErrorLogger errorLogger) : base(errorLogger.TranscriptBuffer)
         {
             Title = "Error Log";
+            // The log takes no commands, unlike the communications transcript.
+            CommandEntry.Visibility = Visibility.Collapsed;
         }
     }
 }
