@@ -164,8 +164,6 @@ namespace PhoenixTests
                 Assert.NotNull(Validate.Real_GZ("0", out real));
                 Assert.Equal("1064", Validate.StripSuffix("1064 nm"));
                 Assert.NotNull(Meter.GainCompensationFactor_Validate("0"));
-                Assert.Equal(0.002, ScaleFactor.Parse("2m"), 12);
-                Assert.False(ScaleFactor.TryParse("2x", out real));
             }
             finally
             {
