@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
 
 namespace PhoenixLibrary
 {
@@ -7,6 +10,13 @@ namespace PhoenixLibrary
     /// </summary>
     public partial class PhoenixMeter
     {
+        // Zeroing takes the meter a few seconds; this is when to give up.
+        private const int ZeroTimeout = 30000;
+        private const int ZeroPollInterval = 100;
+
+        /// <summary>
+        /// Keeps the newest Meter.Capacity samples; Meter.CaptureBuffer is the same buffer.
+        /// </summary>
         public CaptureBuffer CaptureBuffer { get; private set; }
         public PreviewBufferController PreviewBufferController { get; private set; }
         public PollingThread PollingThread { get; private set; }
@@ -26,24 +36,66 @@ namespace PhoenixLibrary
         /// </summary>
         private void CreateAcquisitionParts()
         {
-            CaptureBuffer = new CaptureBuffer();
-            PreviewBufferController = new PreviewBufferController();
-            PollingThread = new PollingThread();
+            CaptureBuffer = new CaptureBufferCircular(Meter.DefaultCapacity);
+            Meter.CaptureBuffer = CaptureBuffer;
+            PreviewBufferController = new PreviewBufferController(CaptureBuffer, Meter);
+            PollingThread = new PollingThread(this);
+            Meter.DataAcquisitionThread = new DataAcquisitionThread(this);
         }
 
+        partial void OnOpened()
+        {
+            Meter.SetPollingMode();
+            PollingThread.Start();
+        }
+
+        partial void OnClosing()
+        {
+            Meter.DataAcquisitionThread.Abort();
+            PollingThread.Stop();
+        }
+
+        /// <summary>
+        /// The preview follows the acquisition's state; then the program hears of it.
+        /// </summary>
+        internal void OnDAQ_StateChanged(DAQ_State state, double progress)
+        {
+            PreviewBufferController.OnDAQ_StateChanged(state, progress);
+            DAQ_StateChanged?.Invoke(this, new DAQ_StateEventArgs(state, progress));
+        }
+
+        internal void OnMeasurementUpdate(PollingData data)
+        {
+            MeasurementUpdate?.Invoke(data);
+        }
+
+        /// <summary>
+        /// Sizes the capture buffer to the meter's capacity and notes the sensor and sample rate
+        /// the run's samples will have.
+        /// </summary>
         public void PrepareToStart()
         {
-            throw new NotImplementedException();
+            InitializeBuffers();
+            CaptureBuffer.Sensor_IsPyro = Meter.Sensor_IsPyro;
+            Meter.EstimateSampleRate(Meter.Decimation_Enabled ? Meter.DecimationRate : 1, 1);
+            Timestamper.SamplePeriod = 1 / Meter.EstimatedSampleRate_Hz;
         }
 
+        /// <summary>
+        /// Starts a run with the meter's settings; DAQ_StateChanged follows with Begin. Throws
+        /// when the meter refuses it.
+        /// </summary>
         public void Start()
         {
-            throw new NotImplementedException();
+            Meter.DataAcquisitionThread.Start();
         }
 
+        /// <summary>
+        /// Asks the run to end; DAQ_StateChanged tells End when it has.
+        /// </summary>
         public void Stop()
         {
-            throw new NotImplementedException();
+            Meter.DataAcquisitionThread.Stop();
         }
 
         /// <summary>
@@ -51,12 +103,20 @@ namespace PhoenixLibrary
         /// </summary>
         public void Shutdown(Action saveSettings)
         {
-            throw new NotImplementedException();
+            saveSettings();
+            Close();
+            // The acquisition may still be on its way out; the log is complete in any case.
+            DataLogger.Close();
         }
 
+        /// <summary>
+        /// Sizes the capture buffer to the meter's capacity and empties the preview, which takes
+        /// the capture buffer's units at its next update.
+        /// </summary>
         public void InitializeBuffers()
         {
-            throw new NotImplementedException();
+            ((CaptureBufferCircular)CaptureBuffer).SetCapacity(Meter.Capacity);
+            PreviewBufferController.Clear();
         }
 
         /// <summary>
@@ -64,20 +124,60 @@ namespace PhoenixLibrary
         /// </summary>
         public bool ZeroMeter()
         {
-            throw new NotImplementedException();
+            try
+            {
+                Meter.Command(SCPI.Zero);
+            }
+            catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException || e is MeterException)
+            {
+                return true;
+            }
+            return WaitZeroMeter();
         }
 
         /// <summary>
-        /// Waits for a zeroing the meter started itself; true on timeout.
+        /// Waits for a zeroing the meter started itself; true on timeout. The meter may change its
+        /// ranges while zeroing, so its settings are read again after.
         /// </summary>
         public bool WaitZeroMeter()
         {
-            throw new NotImplementedException();
+            var watch = Stopwatch.StartNew();
+            try
+            {
+                while (Meter.Query(SCPI.Zero + "?", true).Trim() == "1")
+                {
+                    if (watch.ElapsedMilliseconds > ZeroTimeout)
+                    {
+                        return true;
+                    }
+                    Thread.Sleep(ZeroPollInterval);
+                }
+                Meter.ReadSensorAndSettings();
+                return false;
+            }
+            catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException || e is MeterException)
+            {
+                // A meter that stops answering has not finished zeroing either.
+                return true;
+            }
         }
 
+        /// <summary>
+        /// Turns logging on or off, for the next run and the one under way. Logging stays off
+        /// when the log cannot be opened.
+        /// </summary>
         public void DataLogging_Enabled(bool enabled)
         {
-            throw new NotImplementedException();
+            DataLogger.LoggingEnabled = enabled;
+            try
+            {
+                Meter.DataAcquisitionThread.SetLogging(enabled);
+            }
+            catch (Exception e)
+            {
+                DataLogger.LoggingEnabled = false;
+                ErrorLogger.ReportError("Cannot open the data log: {0}", e.Message);
+            }
         }
     }
 }
