@@ -304,7 +304,7 @@ namespace MeterStandIn
                 lines.Add(Format(sample, model.Quad, model.Sequence));
             }
             string state = model.State;
-            long taken = state == "WAIT" ? model.Held.Count : state == "XFER" ? Math.Max(0, model.Capacity - model.Ready.Count) : model.Taken;
+            long taken = state == "XFER" ? Math.Max(0, model.Capacity - model.Ready.Count) : model.Taken;
             if (state == "XFER" && model.Ready.Count == 0)
             {
                 if (model.Ending)
@@ -318,6 +318,10 @@ namespace MeterStandIn
                     state = model.State = "WAIT";
                     model.Taken = 0;
                 }
+            }
+            if (state == "WAIT")
+            {
+                taken = model.Held.Count;
             }
             UpdateAcquisitionStatus();
             lines.Insert(0, string.Join(",", state, taken, model.Capacity, lines.Count));
