@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Linq;
+using SharedLibrary;
 
 namespace PhoenixLibrary
 {
@@ -7,27 +10,53 @@ namespace PhoenixLibrary
     /// </summary>
     public static class Pathnames
     {
+        private const string ProgramFolderName = "PhoenixConnection";
+
         /// <summary>
-        /// The settings file of the sensor, or null when there is none.
+        /// The settings file of the sensor, named by its model and serial number in the program's
+        /// folder of the user's application data, or null when there is no sensor.
         /// </summary>
         public static string FindLoadFilename(Sensor sensor)
         {
-            throw new NotImplementedException();
+            if (sensor == null || sensor.SensorType == SensorType.NoSensor)
+            {
+                return null;
+            }
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ProgramFolderName, "Sensors");
+            Directory.CreateDirectory(folder);
+            string name = sensor.ModelName + " " + sensor.SerialNumber;
+            name = new string(name.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c).ToArray());
+            return Path.Combine(folder, name + ".phocon");
         }
 
         public static string ImportExportBufferDefault
         {
-            get { throw new NotImplementedException(); }
+            get { return Path.Combine(StandardPathnames.DesktopFolder, "Capture Buffer.csv"); }
         }
 
+        /// <summary>
+        /// The desktop folder that buffers are exported to after a fatal data error.
+        /// </summary>
         public static string ExportDesktopFolderName
         {
-            get { throw new NotImplementedException(); }
+            get { return ProgramFolderName + " Exports"; }
         }
 
+        /// <summary>
+        /// A new file in ExportDesktopFolderName, named by the time; the folder is created.
+        /// </summary>
         public static string ExportBufferToDesktopUniqueFilename()
         {
-            throw new NotImplementedException();
+            string folder = Path.Combine(StandardPathnames.DesktopFolder, ExportDesktopFolderName);
+            Directory.CreateDirectory(folder);
+            string name = StandardPathnames.TimestampString;
+            string filename = Path.Combine(folder, name + ".csv");
+            // The time has whole seconds, so a second export within one second gets a number.
+            for (int i = 2; File.Exists(filename); i++)
+            {
+                filename = Path.Combine(folder, name + " (" + i + ").csv");
+            }
+            return filename;
         }
     }
 }

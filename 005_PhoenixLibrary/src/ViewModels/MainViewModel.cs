@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 
 namespace PhoenixLibrary.ViewModels
@@ -24,6 +25,14 @@ namespace PhoenixLibrary.ViewModels
             if (!EqualityComparer<T>.Default.Equals(field, value))
             {
                 field = value;
+                OnPropertyChanged(name);
+            }
+        }
+
+        private void OnPropertyChanged(params string[] names)
+        {
+            foreach (string name in names)
+            {
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
             }
         }
@@ -53,21 +62,85 @@ namespace PhoenixLibrary.ViewModels
         /// </summary>
         public void Update(CaptureBuffer captureBuffer)
         {
-            throw new NotImplementedException();
+            if (HasSensor)
+            {
+                SensorIsPyro = PhoenixMeter.Meter.Sensor_IsPyro;
+                SensorIsQuad = PhoenixMeter.Meter.Sensor_IsQuad;
+            }
+            bufferIsQuad = captureBuffer != null && captureBuffer.Count > 0 && captureBuffer.Last is DataRecordQuad;
+            OnPropertyChanged(nameof(HasSensor), nameof(IsRunning), nameof(IsNotRunning), nameof(HasSensorNotRunning),
+                              nameof(SensorOrBufferIsQuad));
+        }
+
+        private bool bufferIsQuad;
+
+        /// <summary>
+        /// Beam position can be shown: the sensor is a quad, the buffer holds quad records, or the
+        /// command line forces it.
+        /// </summary>
+        public bool SensorOrBufferIsQuad
+        {
+            get { return ForceSensorOrBufferIsQuad || SensorIsQuad || bufferIsQuad; }
+        }
+
+        private double _tuningPanelWidth;
+        private double _tuningPanelHeight;
+
+        /// <summary>
+        /// The tuning panel's size, for what is laid out to fit it. Plain numbers rather than a
+        /// Size, so that the view model loads without WPF.
+        /// </summary>
+        public double TuningPanelWidth
+        {
+            get { return _tuningPanelWidth; }
+            private set { SetField(ref _tuningPanelWidth, value, nameof(TuningPanelWidth)); }
+        }
+
+        public double TuningPanelHeight
+        {
+            get { return _tuningPanelHeight; }
+            private set { SetField(ref _tuningPanelHeight, value, nameof(TuningPanelHeight)); }
         }
 
         public void TuningPanel_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            throw new NotImplementedException();
+            TuningPanelWidth = e.NewSize.Width;
+            TuningPanelHeight = e.NewSize.Height;
         }
 
         /// <summary>
-        /// The checked states above as one string, for the user settings.
+        /// The choices the user checks, as one string for the user settings: "1" or "0" for each,
+        /// separated by ";". A string of another form leaves them as they are.
         /// </summary>
         public string Settings
         {
-            get { throw new NotImplementedException(); }
-            set { throw new NotImplementedException(); }
+            get { return string.Join(";", SettingsFields.Select(isChecked => isChecked ? "1" : "0")); }
+            set
+            {
+                string[] fields = (value ?? "").Split(';');
+                if (fields.Length != SettingsFields.Length || fields.Any(text => text != "0" && text != "1"))
+                {
+                    return;
+                }
+                ShowCursors_IsChecked = fields[0] == "1";
+                SnapToTriggers_IsChecked = fields[1] == "1";
+                ShowTriggerMarkers_IsChecked = fields[2] == "1";
+                ShowTrackerCursors_IsChecked = fields[3] == "1";
+                TriggerLevelFormatScientific_IsChecked = fields[4] == "1";
+                TriggerPercentFormatScientific_IsChecked = fields[5] == "1";
+            }
+        }
+
+        private bool[] SettingsFields
+        {
+            get
+            {
+                return new[]
+                {
+                    ShowCursors_IsChecked, SnapToTriggers_IsChecked, ShowTriggerMarkers_IsChecked, ShowTrackerCursors_IsChecked,
+                    TriggerLevelFormatScientific_IsChecked, TriggerPercentFormatScientific_IsChecked,
+                };
+            }
         }
 
         private bool _forceSensorOrBufferIsQuad;
@@ -75,7 +148,11 @@ namespace PhoenixLibrary.ViewModels
         public bool ForceSensorOrBufferIsQuad
         {
             get { return _forceSensorOrBufferIsQuad; }
-            set { SetField(ref _forceSensorOrBufferIsQuad, value, nameof(ForceSensorOrBufferIsQuad)); }
+            set
+            {
+                SetField(ref _forceSensorOrBufferIsQuad, value, nameof(ForceSensorOrBufferIsQuad));
+                OnPropertyChanged(nameof(SensorOrBufferIsQuad));
+            }
         }
 
         private bool _lPEM_Group_IsEnabled;
@@ -139,7 +216,11 @@ namespace PhoenixLibrary.ViewModels
         public bool SensorIsQuad
         {
             get { return _sensorIsQuad; }
-            set { SetField(ref _sensorIsQuad, value, nameof(SensorIsQuad)); }
+            set
+            {
+                SetField(ref _sensorIsQuad, value, nameof(SensorIsQuad));
+                OnPropertyChanged(nameof(SensorOrBufferIsQuad));
+            }
         }
 
         private bool _highSpeedMode_Checkbox_IsChecked;
@@ -190,7 +271,8 @@ namespace PhoenixLibrary.ViewModels
             set { SetField(ref _triggerLevelFormatScientific_IsChecked, value, nameof(TriggerLevelFormatScientific_IsChecked)); }
         }
 
-        private bool _triggerLevelFormatFixed_IsEnabled;
+        // Fixed format is offered until a level too small for it turns it off.
+        private bool _triggerLevelFormatFixed_IsEnabled = true;
 
         public bool TriggerLevelFormatFixed_IsEnabled
         {
@@ -206,7 +288,7 @@ namespace PhoenixLibrary.ViewModels
             set { SetField(ref _triggerPercentFormatScientific_IsChecked, value, nameof(TriggerPercentFormatScientific_IsChecked)); }
         }
 
-        private bool _triggerPercentFormatFixed_IsEnabled;
+        private bool _triggerPercentFormatFixed_IsEnabled = true;
 
         public bool TriggerPercentFormatFixed_IsEnabled
         {
@@ -238,7 +320,8 @@ namespace PhoenixLibrary.ViewModels
             set { SetField(ref _selectionCursors_AreActive, value, nameof(SelectionCursors_AreActive)); }
         }
 
-        private bool _showTriggerMarkers_IsEnabled;
+        // Offered until a pyro buffer turns it off.
+        private bool _showTriggerMarkers_IsEnabled = true;
 
         public bool ShowTriggerMarkers_IsEnabled
         {
