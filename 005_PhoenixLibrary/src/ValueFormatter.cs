@@ -72,17 +72,26 @@ namespace PhoenixLibrary
         }
 
         /// <summary>
-        /// A time on the trend axis, as seconds from the epoch of SharedLibrary's ToSeconds; in pyro
-        /// mode the timestamps are pulse numbers, counted in whole seconds.
+        /// A time on the trend axis, as the seconds that SharedLibrary's ToSeconds gives; in pyro
+        /// mode the pulse number.
         /// </summary>
         public static string FormatWithSuffix(DateTime time, bool pyroMode, bool withSuffix)
         {
             double seconds = time.ToSeconds();
             if (pyroMode)
             {
-                return Math.Round(seconds).ToString("0", Culture);
+                return FormatPulseNumber(seconds);
             }
             return withSuffix ? FormatWithSuffix(seconds, Units.Seconds) : FormatReal(seconds);
+        }
+
+        /// <summary>
+        /// The number of the pulse at the time: pulses lie one sample period apart (Timestamper).
+        /// </summary>
+        internal static string FormatPulseNumber(double seconds)
+        {
+            double period = Timestamper.SamplePeriod;
+            return Math.Round(period > 0 ? seconds / period : seconds).ToString("0", Culture);
         }
 
         /// <summary>
@@ -181,8 +190,7 @@ namespace PhoenixLibrary
 
         public string Format(double value)
         {
-            return PyroMode ? Math.Round(value).ToString("0", CultureInfo.CurrentCulture)
-                            : ValueFormatter.FormatWithSuffix(value, Units.Seconds);
+            return PyroMode ? ValueFormatter.FormatPulseNumber(value) : ValueFormatter.FormatWithSuffix(value, Units.Seconds);
         }
     }
 }

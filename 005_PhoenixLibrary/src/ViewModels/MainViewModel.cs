@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Windows;
 
 namespace PhoenixLibrary.ViewModels
@@ -109,37 +108,35 @@ namespace PhoenixLibrary.ViewModels
         }
 
         /// <summary>
-        /// The choices the user checks, as one string for the user settings: "1" or "0" for each,
-        /// separated by ";". A string of another form leaves them as they are.
+        /// The choices the user checks, as one string for the user settings.
         /// </summary>
         public string Settings
         {
-            get { return string.Join(";", SettingsFields.Select(isChecked => isChecked ? "1" : "0")); }
-            set
-            {
-                string[] fields = (value ?? "").Split(';');
-                if (fields.Length != SettingsFields.Length || fields.Any(text => text != "0" && text != "1"))
-                {
-                    return;
-                }
-                ShowCursors_IsChecked = fields[0] == "1";
-                SnapToTriggers_IsChecked = fields[1] == "1";
-                ShowTriggerMarkers_IsChecked = fields[2] == "1";
-                ShowTrackerCursors_IsChecked = fields[3] == "1";
-                TriggerLevelFormatScientific_IsChecked = fields[4] == "1";
-                TriggerPercentFormatScientific_IsChecked = fields[5] == "1";
-            }
-        }
-
-        private bool[] SettingsFields
-        {
             get
             {
-                return new[]
+                return KeyValueSettings.Join((nameof(ShowCursors_IsChecked), ShowCursors_IsChecked),
+                    (nameof(SnapToTriggers_IsChecked), SnapToTriggers_IsChecked),
+                    (nameof(ShowTriggerMarkers_IsChecked), ShowTriggerMarkers_IsChecked),
+                    (nameof(ShowTrackerCursors_IsChecked), ShowTrackerCursors_IsChecked),
+                    (nameof(TriggerLevelFormatScientific_IsChecked), TriggerLevelFormatScientific_IsChecked),
+                    (nameof(TriggerPercentFormatScientific_IsChecked), TriggerPercentFormatScientific_IsChecked));
+            }
+            set
+            {
+                KeyValueSettings.Apply(value, v =>
                 {
-                    ShowCursors_IsChecked, SnapToTriggers_IsChecked, ShowTriggerMarkers_IsChecked, ShowTrackerCursors_IsChecked,
-                    TriggerLevelFormatScientific_IsChecked, TriggerPercentFormatScientific_IsChecked,
-                };
+                    var showCursors = v.Get(nameof(ShowCursors_IsChecked), ShowCursors_IsChecked);
+                    var snapToTriggers = v.Get(nameof(SnapToTriggers_IsChecked), SnapToTriggers_IsChecked);
+                    var showTriggerMarkers = v.Get(nameof(ShowTriggerMarkers_IsChecked), ShowTriggerMarkers_IsChecked);
+                    var showTrackerCursors = v.Get(nameof(ShowTrackerCursors_IsChecked), ShowTrackerCursors_IsChecked);
+                    var triggerLevelFormatScientific = v.Get(nameof(TriggerLevelFormatScientific_IsChecked), TriggerLevelFormatScientific_IsChecked);
+                    TriggerPercentFormatScientific_IsChecked = v.Get(nameof(TriggerPercentFormatScientific_IsChecked), TriggerPercentFormatScientific_IsChecked);
+                    ShowCursors_IsChecked = showCursors;
+                    SnapToTriggers_IsChecked = snapToTriggers;
+                    ShowTriggerMarkers_IsChecked = showTriggerMarkers;
+                    ShowTrackerCursors_IsChecked = showTrackerCursors;
+                    TriggerLevelFormatScientific_IsChecked = triggerLevelFormatScientific;
+                });
             }
         }
 
