@@ -19,13 +19,15 @@ namespace PhoenixLibrary.ViewModels
 
         public PhoenixMeter PhoenixMeter { get; private set; }
 
-        private void SetField<T>(ref T field, T value, string name)
+        private bool SetField<T>(ref T field, T value, string name)
         {
-            if (!EqualityComparer<T>.Default.Equals(field, value))
+            if (EqualityComparer<T>.Default.Equals(field, value))
             {
-                field = value;
-                OnPropertyChanged(name);
+                return false;
             }
+            field = value;
+            OnPropertyChanged(name);
+            return true;
         }
 
         private void OnPropertyChanged(params string[] names)
@@ -147,8 +149,10 @@ namespace PhoenixLibrary.ViewModels
             get { return _forceSensorOrBufferIsQuad; }
             set
             {
-                SetField(ref _forceSensorOrBufferIsQuad, value, nameof(ForceSensorOrBufferIsQuad));
-                OnPropertyChanged(nameof(SensorOrBufferIsQuad));
+                if (SetField(ref _forceSensorOrBufferIsQuad, value, nameof(ForceSensorOrBufferIsQuad)))
+                {
+                    OnPropertyChanged(nameof(SensorOrBufferIsQuad));
+                }
             }
         }
 
@@ -215,8 +219,10 @@ namespace PhoenixLibrary.ViewModels
             get { return _sensorIsQuad; }
             set
             {
-                SetField(ref _sensorIsQuad, value, nameof(SensorIsQuad));
-                OnPropertyChanged(nameof(SensorOrBufferIsQuad));
+                if (SetField(ref _sensorIsQuad, value, nameof(SensorIsQuad)))
+                {
+                    OnPropertyChanged(nameof(SensorOrBufferIsQuad));
+                }
             }
         }
 
