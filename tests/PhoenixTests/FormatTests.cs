@@ -84,6 +84,13 @@ namespace PhoenixTests
         }
 
         [Fact]
+        public void ResourceStringsAreReadFromTheEmbeddedTable()
+        {
+            Assert.Equal("532 nm is already in the wavelength table.",
+                         string.Format(PhoenixLibrary.Properties.Resources.AddWavelengthConflictMessage, 532));
+        }
+
+        [Fact]
         public void MainViewModelRaisesPropertyChangedAndKeepsItsSettings()
         {
             var viewModel = new MainViewModel(new PhoenixMeter());
