@@ -19,11 +19,21 @@ namespace PhoenixLibrary.ViewModels
 
         public PhoenixMeter PhoenixMeter { get; private set; }
 
-        private void SetField<T>(ref T field, T value, string name)
+        private bool SetField<T>(ref T field, T value, string name)
         {
-            if (!EqualityComparer<T>.Default.Equals(field, value))
+            if (EqualityComparer<T>.Default.Equals(field, value))
             {
-                field = value;
+                return false;
+            }
+            field = value;
+            OnPropertyChanged(name);
+            return true;
+        }
+
+        private void OnPropertyChanged(params string[] names)
+        {
+            foreach (string name in names)
+            {
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
             }
         }
@@ -53,21 +63,83 @@ namespace PhoenixLibrary.ViewModels
         /// </summary>
         public void Update(CaptureBuffer captureBuffer)
         {
-            throw new NotImplementedException();
+            if (HasSensor)
+            {
+                SensorIsPyro = PhoenixMeter.Meter.Sensor_IsPyro;
+                SensorIsQuad = PhoenixMeter.Meter.Sensor_IsQuad;
+            }
+            bufferIsQuad = captureBuffer != null && captureBuffer.Count > 0 && captureBuffer.Last is DataRecordQuad;
+            OnPropertyChanged(nameof(HasSensor), nameof(IsRunning), nameof(IsNotRunning), nameof(HasSensorNotRunning),
+                              nameof(SensorOrBufferIsQuad));
+        }
+
+        private bool bufferIsQuad;
+
+        /// <summary>
+        /// Beam position can be shown: the sensor is a quad, the buffer holds quad records, or the
+        /// command line forces it.
+        /// </summary>
+        public bool SensorOrBufferIsQuad
+        {
+            get { return ForceSensorOrBufferIsQuad || SensorIsQuad || bufferIsQuad; }
+        }
+
+        private double _tuningPanelWidth;
+        private double _tuningPanelHeight;
+
+        /// <summary>
+        /// The tuning panel's size, for what is laid out to fit it. Plain numbers rather than a
+        /// Size, so that the view model loads without WPF.
+        /// </summary>
+        public double TuningPanelWidth
+        {
+            get { return _tuningPanelWidth; }
+            private set { SetField(ref _tuningPanelWidth, value, nameof(TuningPanelWidth)); }
+        }
+
+        public double TuningPanelHeight
+        {
+            get { return _tuningPanelHeight; }
+            private set { SetField(ref _tuningPanelHeight, value, nameof(TuningPanelHeight)); }
         }
 
         public void TuningPanel_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            throw new NotImplementedException();
+            TuningPanelWidth = e.NewSize.Width;
+            TuningPanelHeight = e.NewSize.Height;
         }
 
         /// <summary>
-        /// The checked states above as one string, for the user settings.
+        /// The choices the user checks, as one string for the user settings.
         /// </summary>
         public string Settings
         {
-            get { throw new NotImplementedException(); }
-            set { throw new NotImplementedException(); }
+            get
+            {
+                return KeyValueSettings.Join((nameof(ShowCursors_IsChecked), ShowCursors_IsChecked),
+                    (nameof(SnapToTriggers_IsChecked), SnapToTriggers_IsChecked),
+                    (nameof(ShowTriggerMarkers_IsChecked), ShowTriggerMarkers_IsChecked),
+                    (nameof(ShowTrackerCursors_IsChecked), ShowTrackerCursors_IsChecked),
+                    (nameof(TriggerLevelFormatScientific_IsChecked), TriggerLevelFormatScientific_IsChecked),
+                    (nameof(TriggerPercentFormatScientific_IsChecked), TriggerPercentFormatScientific_IsChecked));
+            }
+            set
+            {
+                KeyValueSettings.Apply(value, v =>
+                {
+                    var showCursors = v.Get(nameof(ShowCursors_IsChecked), ShowCursors_IsChecked);
+                    var snapToTriggers = v.Get(nameof(SnapToTriggers_IsChecked), SnapToTriggers_IsChecked);
+                    var showTriggerMarkers = v.Get(nameof(ShowTriggerMarkers_IsChecked), ShowTriggerMarkers_IsChecked);
+                    var showTrackerCursors = v.Get(nameof(ShowTrackerCursors_IsChecked), ShowTrackerCursors_IsChecked);
+                    var triggerLevelFormatScientific = v.Get(nameof(TriggerLevelFormatScientific_IsChecked), TriggerLevelFormatScientific_IsChecked);
+                    TriggerPercentFormatScientific_IsChecked = v.Get(nameof(TriggerPercentFormatScientific_IsChecked), TriggerPercentFormatScientific_IsChecked);
+                    ShowCursors_IsChecked = showCursors;
+                    SnapToTriggers_IsChecked = snapToTriggers;
+                    ShowTriggerMarkers_IsChecked = showTriggerMarkers;
+                    ShowTrackerCursors_IsChecked = showTrackerCursors;
+                    TriggerLevelFormatScientific_IsChecked = triggerLevelFormatScientific;
+                });
+            }
         }
 
         private bool _forceSensorOrBufferIsQuad;
@@ -75,7 +147,13 @@ namespace PhoenixLibrary.ViewModels
         public bool ForceSensorOrBufferIsQuad
         {
             get { return _forceSensorOrBufferIsQuad; }
-            set { SetField(ref _forceSensorOrBufferIsQuad, value, nameof(ForceSensorOrBufferIsQuad)); }
+            set
+            {
+                if (SetField(ref _forceSensorOrBufferIsQuad, value, nameof(ForceSensorOrBufferIsQuad)))
+                {
+                    OnPropertyChanged(nameof(SensorOrBufferIsQuad));
+                }
+            }
         }
 
         private bool _lPEM_Group_IsEnabled;
@@ -139,7 +217,13 @@ namespace PhoenixLibrary.ViewModels
         public bool SensorIsQuad
         {
             get { return _sensorIsQuad; }
-            set { SetField(ref _sensorIsQuad, value, nameof(SensorIsQuad)); }
+            set
+            {
+                if (SetField(ref _sensorIsQuad, value, nameof(SensorIsQuad)))
+                {
+                    OnPropertyChanged(nameof(SensorOrBufferIsQuad));
+                }
+            }
         }
 
         private bool _highSpeedMode_Checkbox_IsChecked;
@@ -190,7 +274,8 @@ namespace PhoenixLibrary.ViewModels
             set { SetField(ref _triggerLevelFormatScientific_IsChecked, value, nameof(TriggerLevelFormatScientific_IsChecked)); }
         }
 
-        private bool _triggerLevelFormatFixed_IsEnabled;
+        // Fixed format is offered until a level too small for it turns it off.
+        private bool _triggerLevelFormatFixed_IsEnabled = true;
 
         public bool TriggerLevelFormatFixed_IsEnabled
         {
@@ -206,7 +291,7 @@ namespace PhoenixLibrary.ViewModels
             set { SetField(ref _triggerPercentFormatScientific_IsChecked, value, nameof(TriggerPercentFormatScientific_IsChecked)); }
         }
 
-        private bool _triggerPercentFormatFixed_IsEnabled;
+        private bool _triggerPercentFormatFixed_IsEnabled = true;
 
         public bool TriggerPercentFormatFixed_IsEnabled
         {
@@ -238,7 +323,8 @@ namespace PhoenixLibrary.ViewModels
             set { SetField(ref _selectionCursors_AreActive, value, nameof(SelectionCursors_AreActive)); }
         }
 
-        private bool _showTriggerMarkers_IsEnabled;
+        // Offered until a pyro buffer turns it off.
+        private bool _showTriggerMarkers_IsEnabled = true;
 
         public bool ShowTriggerMarkers_IsEnabled
         {
