@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using SharedLibrary;
 
 namespace PhoenixLibrary
 {
@@ -80,7 +81,9 @@ namespace PhoenixLibrary
                 SetLogging(false);
                 throw;
             }
-            DateTime start = DateTime.Now;
+            // Records are timed from the start of the run, counted from the epoch of ToSeconds, so
+            // the trend's time axis and its scale show elapsed seconds.
+            DateTime start = 0.0.FromSeconds();
             new Thread(() => Run(start)) { Name = "DataAcquisition", IsBackground = true }.Start();
         }
 
