@@ -13,43 +13,12 @@ namespace PhoenixControlLibrary
     /// zero in the middle. X and Y run from -1 to 1 across the aperture; the zoom factor
     /// magnifies them as on the target.
     /// </summary>
-    public class PositionStabilityChart : Canvas
+    public class PositionStabilityChart : PositionStabilityView
     {
         // At most this many points per line, so a full buffer stays quick to draw.
         private const int MaximumPoints = 1000;
 
-        private CaptureBuffer CaptureBuffer;
-        private double zoomFactor = 1;
-
-        public PositionStabilityChart()
-        {
-            Background = Brushes.White;
-            ClipToBounds = true;
-        }
-
-        public double ZoomFactor
-        {
-            get { return zoomFactor; }
-            set
-            {
-                zoomFactor = value;
-                Redraw();
-            }
-        }
-
-        public void AttachDatasource(CaptureBuffer captureBuffer)
-        {
-            CaptureBuffer = captureBuffer;
-            Redraw();
-        }
-
-        protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
-        {
-            base.OnRenderSizeChanged(sizeInfo);
-            Redraw();
-        }
-
-        private void Redraw()
+        protected override void Redraw()
         {
             Children.Clear();
             double width = ActualWidth;

@@ -13,36 +13,12 @@ namespace PhoenixControlLibrary
     /// positions of the buffer as a trail and the latest position as a dot. X and Y run from -1
     /// to 1 across the sensor's aperture; the zoom factor magnifies about the centre.
     /// </summary>
-    public class PositionStabilityTarget : Canvas
+    public class PositionStabilityTarget : PositionStabilityView
     {
         // The trail shows only the latest positions, so a full buffer stays quick to draw.
         private const int TrailLength = 500;
 
-        private CaptureBuffer CaptureBuffer;
         private DataRecordQuad Position;
-        private double zoomFactor = 1;
-
-        public PositionStabilityTarget()
-        {
-            Background = Brushes.White;
-            ClipToBounds = true;
-        }
-
-        public double ZoomFactor
-        {
-            get { return zoomFactor; }
-            set
-            {
-                zoomFactor = value;
-                Redraw();
-            }
-        }
-
-        public void AttachDatasource(CaptureBuffer captureBuffer)
-        {
-            CaptureBuffer = captureBuffer;
-            Redraw();
-        }
 
         /// <summary>
         /// A null position (a record of another sensor) leaves the dot off the target.
@@ -53,13 +29,7 @@ namespace PhoenixControlLibrary
             Redraw();
         }
 
-        protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
-        {
-            base.OnRenderSizeChanged(sizeInfo);
-            Redraw();
-        }
-
-        private void Redraw()
+        protected override void Redraw()
         {
             Children.Clear();
             double radius = Math.Min(ActualWidth, ActualHeight) / 2;
