@@ -67,7 +67,7 @@ namespace PhoenixConnection
             }
         }
 
-        private void SetDAQ_Status(DAQ_State type, double progress)
+        private void SetDAQ_Status(DAQ_State type, double progress = 0.0)
         {
             switch (type)
             {

@@ -35,7 +35,10 @@ namespace PhoenixConnection
             if (sender is RibbonCheckBox item) DataRecordBase.RetainBinary = (item.IsChecked == true);
         }
 
-        private void TimestampsAreSeqId_Checkbox_Click(object sender, RoutedEventArgs e) { }
+        private void TimestampsAreSeqId_Checkbox_Click(object sender, RoutedEventArgs e)
+        {
+            if (sender is RibbonCheckBox item) DataRecordBase.TimestampsAreSeqId = (item.IsChecked == true);
+        }
 
         /// <summary>
         /// React to System Status checkboxes by simulating system faults and forward on to the meter.
@@ -294,6 +297,7 @@ namespace PhoenixConnection
                 {
                     // Parts are picked by PanelOrdinal, so its values must match the join order in
                     // the getter: Statistics 0, Measurements 1, Graphics 2.
+                    StatisticsPanelCoordinator.LayoutState    = parts[(byte)PanelOrdinal.Statistics].Trim();
                     MeasurementsPanelCoordinator.LayoutState  = parts[(byte)PanelOrdinal.Measurements].Trim();
                     GraphicsPanelCoordinator.LayoutState      = parts[(byte)PanelOrdinal.Graphics].Trim();
                     // Checkboxes are read back from the coordinators so they match the applied

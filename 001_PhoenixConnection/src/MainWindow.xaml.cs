@@ -124,7 +124,7 @@ namespace PhoenixConnection
             }
             catch (Exception e)
             {
-                ErrorLogger.ReportError("Load Meter Settings Exception", "{0}", e.Message);
+                ErrorLogger.ReportError("Load Meter Settings Exception: {0}", e.Message);
             }
             ((ScaleManagerVertical)TrendPanel.ScaleManagerHorizontal).LoadSettings(MeterSettingsSerializer.ScaleManagerHorizontal_Settings);
             TrendPanel.ScaleManagerVertical.LoadSettings(MeterSettingsSerializer.ScaleManagerVertical_Settings);
@@ -143,7 +143,7 @@ namespace PhoenixConnection
             }
             catch (Exception e)
             {
-                ErrorLogger.ReportError("Save Meter Settings Exception", "{0}", e.Message);
+                ErrorLogger.ReportError("Save Meter Settings Exception: {0}", e.Message);
             }
         }
 

@@ -125,7 +125,7 @@ namespace PhoenixConnection
 
         private void WavelengthCombo_LostFocus(object sender, RoutedEventArgs e)
         {
-            var combo = sender as RibbonComboBox;
+            var combo = sender as ComboBox;
 
             // Leaving the field acts only when typed text is pending. Otherwise focus loss changes
             // nothing.
