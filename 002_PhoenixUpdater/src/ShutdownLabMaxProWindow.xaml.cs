@@ -7,7 +7,7 @@ namespace PhoenixUpdater {
     /// Interaction logic for ShutdownLabMaxProWindow.xaml
     /// </summary>
     public partial class ShutdownLabMaxProWindow : Window {
-        public const string LabProMaxName = "LabMaxPro";
+        public const string LabProMaxName = "PhoenixConnection";
         public string ApplicationName { get; set; }
         public string NumberInstances { get; set; }
 
