@@ -67,7 +67,7 @@ namespace PhoenixConnection
             }
         }
 
-        private void SetDAQ_Status(DAQ_State type, double progress)
+        private void SetDAQ_Status(DAQ_State type, double progress = 0.0)
         {
             switch (type)
             {
@@ -453,7 +453,7 @@ namespace PhoenixConnection
 
             if ((changes & PropertyChangedType.Wavelengths) != 0)
             {
-                OperatingRange_SetValue(Meter.SelectedRange);
+                ReloadWavelengthCombo();
             }
 
             if ((changes & PropertyChangedType.TriggerLevels) != 0)
@@ -463,7 +463,7 @@ namespace PhoenixConnection
 
             if ((changes & PropertyChangedType.OperationSettingsChanged) != 0)
             {
-                ReloadWavelengthCombo();
+                OperatingRange_SetValue(Meter.SelectedRange);
             }
         }
 
