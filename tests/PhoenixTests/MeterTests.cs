@@ -111,7 +111,7 @@ namespace PhoenixTests
                 TraceLogger.TranscriptBuffer = null;
             }
             Assert.Equal(355u, meter.WavelengthCorrection);
-            Assert.True((meter.GetAndClearPendingChanges() & PropertyChangedType.Wavelengths) != 0);
+            Assert.True((meter.GetAndClearPendingChanges() & PropertyChangedType.OperationSettingsChanged) != 0);
             meter.Close();
         }
 
