@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
 using PhoenixControlLibrary;
@@ -17,8 +16,8 @@ namespace PhoenixConnection
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 
             // The window's constructor reads the meter, statistics and view model from
-            // ServiceLocator, so they are created first.
-            RuntimeHelpers.RunClassConstructor(typeof(ServiceLocator).TypeHandle);
+            // ServiceLocator, whose first use creates them: here, on the UI thread, first.
+            _ = ServiceLocator.PhoenixMeter;
             new MainWindow().Show();
         }
 
