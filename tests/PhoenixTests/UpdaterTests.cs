@@ -14,20 +14,28 @@ namespace PhoenixTests
     // The updater reaches the update server stand-in as its HTTP proxy, as a run does.
     public class UpdaterTests
     {
-        private const string SetupName = "LabMaxPro_1.2.3.4_Setup.exe";
+        // A qualified file name carries one of the updater's project qualifiers; "Q_" in the cases
+        // below stands for it.
+        private static readonly string Qualifier = new RemoteItemInfo("0\tx").ProjectQualifiers[0];
+        private static readonly string SetupName = Qualified("Q_1.2.3.4_Setup.exe");
         private static readonly byte[] Setup = Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray();
 
         static UpdaterTests()
         {
             string folder = Directory.CreateTempSubdirectory("updates").FullName;
             File.WriteAllBytes(Path.Combine(folder, SetupName), Setup);
-            foreach (string name in new[] { "LabMaxPro_0.9.0.0_Setup.exe", "LabMaxPro_1.3.0.0_Debug.exe", "Phoenix_2.0.0.0_Setup.exe" })
+            foreach (string name in new[] { "Q_0.9.0.0_Setup.exe", "Q_1.3.0.0_Debug.exe", "Phoenix_2.0.0.0_Setup.exe" })
             {
-                File.WriteAllText(Path.Combine(folder, name), name);
+                File.WriteAllText(Path.Combine(folder, Qualified(name)), name);
             }
             UpdateServer.Server server = new UpdateServer.Server(folder, 0);
             _ = server.Run();
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + server.Port);
+        }
+
+        private static string Qualified(string text)
+        {
+            return text.Replace("Q_", Qualifier + "_");
         }
 
         private static string LocalPath()
@@ -37,24 +45,24 @@ namespace PhoenixTests
 
         // The list ends in a newline, so the updater also meets a blank line.
         [Theory]
-        [InlineData(false, false, false, false, "LabMaxPro_1.2.3.4_Setup.exe")]
-        [InlineData(true, false, false, false, "LabMaxPro_0.9.0.0_Setup.exe LabMaxPro_1.2.3.4_Setup.exe")]
-        [InlineData(false, true, false, false, "LabMaxPro_1.2.3.4_Setup.exe Phoenix_2.0.0.0_Setup.exe")]
-        [InlineData(false, false, true, false, "LabMaxPro_1.2.3.4_Setup.exe LabMaxPro_1.3.0.0_Debug.exe")]
-        [InlineData(false, false, false, true, "LabMaxPro_0.9.0.0_Setup.exe LabMaxPro_1.2.3.4_Setup.exe LabMaxPro_1.3.0.0_Debug.exe Phoenix_2.0.0.0_Setup.exe")]
+        [InlineData(false, false, false, false, "Q_1.2.3.4_Setup.exe")]
+        [InlineData(true, false, false, false, "Q_0.9.0.0_Setup.exe Q_1.2.3.4_Setup.exe")]
+        [InlineData(false, true, false, false, "Q_1.2.3.4_Setup.exe Phoenix_2.0.0.0_Setup.exe")]
+        [InlineData(false, false, true, false, "Q_1.2.3.4_Setup.exe Q_1.3.0.0_Debug.exe")]
+        [InlineData(false, false, false, true, "Q_0.9.0.0_Setup.exe Q_1.2.3.4_Setup.exe Q_1.3.0.0_Debug.exe Phoenix_2.0.0.0_Setup.exe")]
         public void ListItemsFiltersTheServersList(bool older, bool unqualified, bool debug, bool all, string expected)
         {
             IEnumerable<RemoteItemInfo> items = new Updater().ListItems(new VersionMoniker("1.0.0.0"), older, unqualified, debug, all);
-            Assert.Equal(expected, string.Join(" ", items.Select(i => i.Filename)));
+            Assert.Equal(Qualified(expected), string.Join(" ", items.Select(i => i.Filename)));
         }
 
         [Theory]
-        [InlineData("5000\tLabMaxPro_1.2.3.4_Setup.exe<a href=\"LabMaxPro_1.2.3.4_Setup.exe\">get</a>", 5000UL, SetupName, "1.2.3.4")]
-        [InlineData("7\tLabMaxPro_Setup.exe", 7UL, "LabMaxPro_Setup.exe", "")]
+        [InlineData("5000\tQ_1.2.3.4_Setup.exe<a href=\"Q_1.2.3.4_Setup.exe\">get</a>", 5000UL, "Q_1.2.3.4_Setup.exe", "1.2.3.4")]
+        [InlineData("7\tQ_Setup.exe", 7UL, "Q_Setup.exe", "")]
         public void RemoteItemInfoParsesAListLine(string line, ulong size, string name, string version)
         {
-            RemoteItemInfo item = new RemoteItemInfo(line);
-            Assert.Equal((size, name, version), (item.FileSize, item.Filename, item.Version.ToString()));
+            RemoteItemInfo item = new RemoteItemInfo(Qualified(line));
+            Assert.Equal((size, Qualified(name), version), (item.FileSize, item.Filename, item.Version.ToString()));
         }
 
         [Fact]
@@ -89,8 +97,8 @@ namespace PhoenixTests
         }
 
         [Theory]
-        [InlineData("LabMaxPro_9.9.9.9_Setup.exe", false)]  // not on the server
-        [InlineData(SetupName, true)]                       // Quit during the transfer
+        [InlineData("Q_9.9.9.9_Setup.exe", false)]  // not on the server
+        [InlineData("Q_1.2.3.4_Setup.exe", true)]   // Quit during the transfer
         public async Task DownloadErrorEndsAFailedDownload(string name, bool quit)
         {
             DownloadManager manager = new DownloadManager();
@@ -99,7 +107,7 @@ namespace PhoenixTests
             manager.ReportProgress += m => { if (quit) manager.AbortDownload(); };
             manager.DownloadError += e => error = e;
             manager.DownloadComplete += () => complete = true;
-            await manager.DownloadFileAsync(Updater.GetFileUrl + name, LocalPath());
+            await manager.DownloadFileAsync(Updater.GetFileUrl + Qualified(name), LocalPath());
             Assert.NotNull(error);
             Assert.False(complete);
         }
