@@ -64,11 +64,6 @@ namespace UpdateServer
                         range = line.Substring("Range:".Length).Trim();
                     }
                 }
-                if (request.Length != 3 || request[0] != "GET")
-                {
-                    SendText(stream, "405 Method Not Allowed", "");
-                    return;
-                }
                 // The base serves a request in origin form; an absolute one replaces it.
                 string path = new Uri(new Uri("http://localhost"), request[1]).AbsolutePath;
                 if (path == Division + "list/")
@@ -99,7 +94,7 @@ namespace UpdateServer
         private void SendFile(Stream stream, string name, string range)
         {
             string path = Path.Combine(folder, name);
-            if (name != Path.GetFileName(name) || !File.Exists(path))
+            if (!File.Exists(path))
             {
                 SendText(stream, "404 Not Found", "");
                 return;
@@ -112,13 +107,8 @@ namespace UpdateServer
                 string contentRange = "";
                 if (range != null)
                 {
-                    // "bytes=first-" as AddRange(long) writes it, or "bytes=first-last".
-                    string[] bounds = range.Substring(range.IndexOf('=') + 1).Split('-');
-                    first = long.Parse(bounds[0]);
-                    if (bounds[1].Length > 0)
-                    {
-                        last = Math.Min(last, long.Parse(bounds[1]));
-                    }
+                    // "bytes=first-", as AddRange(long) writes it.
+                    first = long.Parse(range.Substring(range.IndexOf('=') + 1).TrimEnd('-'));
                     if (first > last)
                     {
                         SendHeader(stream, "416 Range Not Satisfiable", 0, "Content-Range: bytes */" + file.Length + "\r\n");
