@@ -20,28 +20,22 @@ namespace SharedLibrary
 
     /// <summary>
     /// Marks a type or member as part of the programming interface, with its category and an
-    /// optional description. It documents the code; nothing reads it at run time.
+    /// optional description. It documents the code; nothing reads it at run time, so the
+    /// arguments are not kept.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Constructor | AttributeTargets.Property | AttributeTargets.Method, AllowMultiple = false)]
     public class APIAttribute : Attribute
     {
-        public APICategory Category { get; private set; }
-        public string Description { get; private set; }
-
         public APIAttribute(APICategory category)
-            : this(category, null)
         {
         }
 
         public APIAttribute(string description)
-            : this(APICategory.None, description)
         {
         }
 
         public APIAttribute(APICategory category, string description)
         {
-            Category = category;
-            Description = description;
         }
     }
 

@@ -12,14 +12,14 @@ namespace SharedLibrary
         /// <summary>
         /// Older commands are dropped beyond this, so the saved setting stays small.
         /// </summary>
-        public const int Capacity = 100;
+        private const int Capacity = 100;
 
         // Commands are single lines, so a line break separates them in the setting.
         internal const char Separator = '\n';
 
         private static readonly List<string> commands = new List<string>();
 
-        public static IReadOnlyList<string> Commands { get { return commands; } }
+        internal static IReadOnlyList<string> Commands { get { return commands; } }
 
         /// <summary>
         /// A command repeating the one before it is kept once.

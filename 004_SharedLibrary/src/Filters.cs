@@ -11,7 +11,7 @@ namespace SharedLibrary
         /// <summary>
         /// How far each sample moves the filtered value towards it.
         /// </summary>
-        public const double Weight = 0.1;
+        private const double Weight = 0.1;
 
         public double? Current { get; private set; }
         public double? Filtered { get; private set; }

@@ -18,8 +18,6 @@ namespace SharedLibrary
             Version.TryParse(text, out version);
         }
 
-        public bool IsValid { get { return version != null; } }
-
         public static bool operator >(VersionMoniker left, VersionMoniker right)
         {
             return Comparable(left, right) && left.version > right.version;
@@ -32,7 +30,7 @@ namespace SharedLibrary
 
         private static bool Comparable(VersionMoniker left, VersionMoniker right)
         {
-            return left is not null && right is not null && left.IsValid && right.IsValid;
+            return left?.version != null && right?.version != null;
         }
 
         public override string ToString()

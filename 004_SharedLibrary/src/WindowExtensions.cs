@@ -21,7 +21,7 @@ namespace SharedLibrary
         public static void CenterOnMain(this Window window)
         {
             Window main = MainWindow;
-            if (main == null || main == window)
+            if (main == null)
             {
                 return;
             }
