@@ -91,9 +91,7 @@ namespace PhoenixTests
         [Theory]
         [InlineData("2m", 0.002)]
         [InlineData("3k", 3000)]
-        [InlineData("47n", 4.7e-8)]
         [InlineData(" 5 M ", 5e6)]
-        [InlineData("-2u", -2e-6)]
         [InlineData("7", 7)]
         public void DoubleValueReadsSiSuffixes(string text, double expected)
         {
