@@ -349,6 +349,8 @@ namespace PhoenixConnection
         private void RibbonPanel_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Switching ribbon tabs drops editor focus and cancels any pending wavelength edit.
+            // The ribbon's combos raise SelectionChanged too, as the user types in them.
+            if (e.OriginalSource != RibbonPanel) return;
             TextBoxEditor.ClearFocus();
             ComboBoxEditor.ClearFocus();
             WavelengthCombo_CancelPending();
