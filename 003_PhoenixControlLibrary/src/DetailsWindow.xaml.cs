@@ -10,7 +10,7 @@ namespace PhoenixControlLibrary
     /// The meter's and sensor's system information. Like the transcript windows it lives as long
     /// as the program: closing it only hides it, and Shutdown really closes it.
     /// </summary>
-    public partial class DetailsWindow : Window, IPersistentWindow, ILocationAndSize
+    public partial class DetailsWindow : Window, ILocationAndSize
     {
         public DetailsWindow()
         {

@@ -180,7 +180,7 @@ namespace PhoenixControlLibrary
             ShowStatistics(selection, Units, SelectionCount, SelectionMean, SelectionMin, SelectionMax, SelectionStddev);
 
             PulseAnalysisResults results = computations.PulseAnalysisResults;
-            if (!ServiceLocator.PulseAnalysisOptions.PulseAnalysisEnabled || results == null)
+            if (!ServiceLocator.PulseAnalysisOptions.PulseAnalysisEnabled)
             {
                 return;
             }

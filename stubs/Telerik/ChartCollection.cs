@@ -6,7 +6,7 @@ using System.Collections.ObjectModel;
 namespace Telerik.Windows.Controls.ChartView
 {
     /// <summary>
-    /// A list that tells the chart owning it of every item that comes or goes, Clear included.
+    /// A list that tells the chart owning it of every item added or removed, Clear included.
     /// </summary>
     public class ChartCollection<T> : Collection<T>
     {
@@ -22,13 +22,6 @@ namespace Telerik.Windows.Controls.ChartView
         protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
-            added(item);
-        }
-
-        protected override void SetItem(int index, T item)
-        {
-            removed(this[index]);
-            base.SetItem(index, item);
             added(item);
         }
 
