@@ -131,7 +131,7 @@ namespace PhoenixConnection
             // nothing.
             if (combo != null && WavelengthCombo_ChangesPending)
             {
-                WavelengthCombo_CancelPending();
+                WavelengthCombo_ClearPending();
                 WavelengthCombo_AddNew(combo.Text);
             }
         }
