@@ -2,13 +2,15 @@ using System;
 using System.IO;
 using System.Linq;
 using PhoenixLibrary;
+using SharedLibrary;
 using Xunit;
 
 namespace PhoenixTests
 {
     public class DataTests : IDisposable
     {
-        private static readonly DateTime T0 = new DateTime(2024, 5, 1, 12, 0, 0);
+        // A run's records are timed from its start on the epoch of ToSeconds.
+        private static readonly DateTime T0 = 0.0.FromSeconds();
         private readonly string folder = Directory.CreateTempSubdirectory("data").FullName;
 
         public void Dispose()
@@ -173,7 +175,8 @@ namespace PhoenixTests
             var written = buffer.ToArray();
             string file = Path.Combine(folder, name);
             meter.Export(file, selectionOnly);
-            Assert.Equal(name.EndsWith(".tsv"), File.ReadAllText(file).Contains('\t'));
+            // Times are written as the run's elapsed seconds.
+            Assert.Contains(string.Join(name.EndsWith(".tsv") ? '\t' : ',', "0.002", "0.002000001", "0x0080", "1000"), File.ReadAllText(file));
             Assert.Equal(selectionOnly, buffer.HasUnsavedData);
 
             var other = new PhoenixMeter();
@@ -189,8 +192,8 @@ namespace PhoenixTests
         }
 
         [Theory]
-        [InlineData("Timestamp,Measurement,Flags,Period\n2024-05-01T12:00:00.0000000,abc,0x0000,0\n")]
-        [InlineData("Timestamp,Measurement,Flags,Period\n2024-05-01T12:00:00.0000000,1\n")]
+        [InlineData("Timestamp,Measurement,Flags,Period\n0,abc,0x0000,0\n")]
+        [InlineData("Timestamp,Measurement,Flags,Period\n0,1\n")]
         [InlineData("1,2,3\n")]
         public void MalformedFileIsRefusedAndTheBufferKept(string text)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using SharedLibrary;
 
 namespace PhoenixLibrary.ImportExport
 {
@@ -9,7 +10,8 @@ namespace PhoenixLibrary.ImportExport
     /// The buffer file: a few header lines (units, sensor kind, selection, tracker), the column
     /// line, then one line per sample; the fields are separated by commas in a .csv file and by
     /// tabs in any other. Energy records follow the samples, each line marked Energy. A data log
-    /// is written with the column line and the samples only, so it imports as well.
+    /// is written with the column line and the samples only, so it imports as well. Times are
+    /// written as the seconds of ToSeconds, the elapsed seconds of the run that the trend shows.
     /// </summary>
     public static class ImporterExporter
     {
@@ -44,7 +46,7 @@ namespace PhoenixLibrary.ImportExport
             {
                 fields.Add(mark);
             }
-            fields.Add(record.Timestamp.ToString("o", CultureInfo.InvariantCulture));
+            fields.Add(Seconds(record.Timestamp));
             fields.Add(record.Measurement.ToString("R", CultureInfo.InvariantCulture));
             fields.Add("0x" + ((uint)record.Flags).ToString("X4"));
             fields.Add(record.Period.ToString(CultureInfo.InvariantCulture));
@@ -74,11 +76,11 @@ namespace PhoenixLibrary.ImportExport
                     }
                     writer.WriteLine(string.Join(separator, "Pyro", buffer.Sensor_IsPyro));
                     BufferBounds b = header.BufferBounds;
-                    writer.WriteLine(string.Join(separator, "Selection", b.First.Ticks, b.Last.Ticks,
+                    writer.WriteLine(string.Join(separator, "Selection", Seconds(b.First), Seconds(b.Last),
                         b.Lower.ToString("R", CultureInfo.InvariantCulture), b.Upper.ToString("R", CultureInfo.InvariantCulture)));
                     if (header.BufferPosition != null)
                     {
-                        writer.WriteLine(string.Join(separator, "Tracker", header.BufferPosition.X.Ticks,
+                        writer.WriteLine(string.Join(separator, "Tracker", Seconds(header.BufferPosition.X),
                             header.BufferPosition.Y.ToString("R", CultureInfo.InvariantCulture)));
                     }
                     WriteColumns(writer, separator);
@@ -135,14 +137,14 @@ namespace PhoenixLibrary.ImportExport
                     }
                     else if (f[0] == "Selection")
                     {
-                        buffer.Header.BufferBounds.Set(new DateTime(long.Parse(f[1], CultureInfo.InvariantCulture)), new DateTime(long.Parse(f[2], CultureInfo.InvariantCulture)),
+                        buffer.Header.BufferBounds.Set(Time(f[1]), Time(f[2]),
                             double.Parse(f[3], CultureInfo.InvariantCulture), double.Parse(f[4], CultureInfo.InvariantCulture));
                     }
                     else if (f[0] == "Tracker")
                     {
                         buffer.Header.BufferPosition = new BufferPosition
                         {
-                            X = new DateTime(long.Parse(f[1], CultureInfo.InvariantCulture)),
+                            X = Time(f[1]),
                             Y = double.Parse(f[2], CultureInfo.InvariantCulture),
                         };
                     }
@@ -165,13 +167,23 @@ namespace PhoenixLibrary.ImportExport
             return buffer;
         }
 
+        private static string Seconds(DateTime time)
+        {
+            return time.ToSeconds().ToString("R", CultureInfo.InvariantCulture);
+        }
+
+        private static DateTime Time(string seconds)
+        {
+            return double.Parse(seconds, CultureInfo.InvariantCulture).FromSeconds();
+        }
+
         private static DataRecordSingle ParseRecord(string[] f, int i)
         {
             if (f.Length != i + 4 && f.Length != i + 6)
             {
                 throw new FormatException("wrong number of fields");
             }
-            DateTime timestamp = DateTime.Parse(f[i], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+            DateTime timestamp = Time(f[i]);
             double measurement = double.Parse(f[i + 1], CultureInfo.InvariantCulture);
             if (!f[i + 2].StartsWith("0x", StringComparison.Ordinal))
             {
