@@ -345,8 +345,9 @@ namespace PhoenixLibrary
             {
                 return IsPreview ? "Preview: no samples" : "No samples";
             }
-            return string.Format(CultureInfo.CurrentCulture, "{0}{1} samples, {2:G} to {3:T} ({4:0.###} s)",
-                IsPreview ? "Preview: " : "", n, first.Timestamp, last.Timestamp, (last.Timestamp - first.Timestamp).TotalSeconds);
+            // The times are the run's elapsed seconds, as on the trend's axis.
+            return string.Format(CultureInfo.CurrentCulture, "{0}{1} samples, {2} to {3}", IsPreview ? "Preview: " : "", n,
+                ValueFormatter.FormatWithSuffix(first.Timestamp, false, true), ValueFormatter.FormatWithSuffix(last.Timestamp, false, true));
         }
 
         private DataRecordSingle At(int i)

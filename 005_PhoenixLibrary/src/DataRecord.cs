@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using SharedLibrary;
 
 namespace PhoenixLibrary
 {
@@ -89,8 +90,8 @@ namespace PhoenixLibrary
 
         public override string ToString()
         {
-            return string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm:ss.ffffff} {1:G6} Flags 0x{2:X4} Period {3} us",
-                Timestamp, Measurement, (uint)Flags, Period);
+            return string.Format(CultureInfo.InvariantCulture, "{0:0.000000} s {1:G6} Flags 0x{2:X4} Period {3} us",
+                Timestamp.ToSeconds(), Measurement, (uint)Flags, Period);
         }
 
         protected override string FieldsAsHex()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using SharedLibrary;
 
 namespace PhoenixLibrary
 {
@@ -162,7 +163,7 @@ namespace PhoenixLibrary
             {
                 var table = new DataTable("Results");
                 table.Columns.Add("Pulse", typeof(int));
-                table.Columns.Add("Start", typeof(DateTime));
+                table.Columns.Add("Start (s)", typeof(double));
                 table.Columns.Add("Rise Time (s)", typeof(double));
                 table.Columns.Add("Fall Time (s)", typeof(double));
                 table.Columns.Add("Width (s)", typeof(double));
@@ -170,7 +171,7 @@ namespace PhoenixLibrary
                 table.Columns.Add("Peak Power", typeof(double));
                 foreach (PulseProperties p in pulses)
                 {
-                    table.Rows.Add(p.Index, p.RiseStartTime, (p.RiseStopTime - p.RiseStartTime).TotalSeconds,
+                    table.Rows.Add(p.Index, p.RiseStartTime.ToSeconds(), (p.RiseStopTime - p.RiseStartTime).TotalSeconds,
                         (p.FallStopTime - p.FallStartTime).TotalSeconds, p.MiddleWidth, p.Energy.Total, p.Energy.PeakPower);
                 }
                 return table.DefaultView;
