@@ -305,20 +305,11 @@ namespace PhoenixLibrary
         }
     }
 
-    public class WavelengthOption
+    public class WavelengthOption : NamedOption<uint>
     {
         public WavelengthOption(uint value, string name)
+            : base(value, name)
         {
-            Value = value;
-            Name = name;
-        }
-
-        public uint Value { get; private set; }
-        public string Name { get; private set; }
-
-        public override string ToString()
-        {
-            return Name;
         }
     }
 
