@@ -6,6 +6,7 @@ using System.Linq;
 using System.Xml;
 using PhoenixLibrary;
 using PhoenixLibrary.ViewModels;
+using SharedLibrary;
 using Xunit;
 
 namespace PhoenixTests
@@ -38,6 +39,8 @@ namespace PhoenixTests
             MagnitudeConverter.Units = new Units(OperatingMode.LPEM, true);
             Assert.Equal("200 mJ/cm²", new MagnitudeConverter().Format(0.2));
             Assert.Equal("1.5 s", new SecondsConverter().Format(1.5));
+            // A record's time is its run's elapsed seconds on the epoch of ToSeconds.
+            Assert.Equal("1.5 s", ValueFormatter.FormatWithSuffix(1.5.FromSeconds(), false, true));
             SecondsConverter.PyroMode = true;
             try
             {
