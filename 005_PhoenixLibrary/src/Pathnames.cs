@@ -49,14 +49,9 @@ namespace PhoenixLibrary
         {
             string folder = Path.Combine(StandardPathnames.DesktopFolder, ExportDesktopFolderName);
             Directory.CreateDirectory(folder);
-            string name = StandardPathnames.TimestampString;
-            string filename = Path.Combine(folder, name + ".csv");
+            string filename = Path.Combine(folder, StandardPathnames.TimestampString + ".csv");
             // The time has whole seconds, so a second export within one second gets a number.
-            for (int i = 2; File.Exists(filename); i++)
-            {
-                filename = Path.Combine(folder, name + " (" + i + ").csv");
-            }
-            return filename;
+            return File.Exists(filename) ? DestinationPathname.GenerateUniqueFilename(filename) : filename;
         }
     }
 }
