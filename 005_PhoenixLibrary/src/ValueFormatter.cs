@@ -157,7 +157,7 @@ namespace PhoenixLibrary
         }
     }
 
-    public static class DateTimeExtensions
+    public static class DateTimeFormatExtensions
     {
         /// <summary>
         /// The time of day with microseconds, e.g. "00:00:01.250000".
