@@ -148,8 +148,10 @@ namespace PhoenixLibrary
             {
                 failure = e;
             }
-            SetLogging(false);
+            // Not running first, so that logging turned on meanwhile cannot open a log that
+            // nothing would close.
             running = false;
+            SetLogging(false);
 
             var reports = new List<MeterStatus>();
             if (abortRequested)
