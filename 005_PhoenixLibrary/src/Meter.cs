@@ -30,6 +30,8 @@ namespace PhoenixLibrary
         private readonly ConcurrentDictionary<string, bool> unsent = new ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
         private readonly object changesLock = new object();
         private PropertyChangedType pendingChanges;
+        // The faults at the last poll; a fault not among them is reported.
+        private uint faultsReported;
         // The range last used on each channel, so that switching speed can restore it.
         private double rangeLowSpeed = double.NaN;
         private double rangeHighSpeed = double.NaN;
@@ -240,7 +242,6 @@ namespace PhoenixLibrary
             var reports = new List<MeterStatus>();
             lock (IoLock)
             {
-                uint oldFaults = Register(SCPI.Faults);
                 string oldState = values[SCPI.SensorStateQuery];
                 bool hadSensor = HasSensor;
                 Read(SCPI.Status, true);
@@ -256,10 +257,13 @@ namespace PhoenixLibrary
                 {
                     reports.Add(MeterStatus.SystemFault);
                 }
-                if ((Register(SCPI.Faults) & ~oldFaults) != 0)
+                // The faults the program fakes count as the meter's, as SystemFaults shows them.
+                uint faults = (uint)SystemFaults;
+                if ((faults & ~faultsReported) != 0)
                 {
                     reports.Add(MeterStatus.FaultDetected);
                 }
+                faultsReported = faults;
             }
             return reports;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -173,6 +174,41 @@ namespace PhoenixTests
             // Auto range on the low-speed channel: the full scale is the largest range, 10 W.
             Assert.InRange(phoenixMeter.Meter.DecodePollingRecord(polled.DataRecord).Measurement, 4.94, 5.06);
             phoenixMeter.Close();
+        }
+
+        [Fact]
+        public void PollingReportsASensorLeavingAndComingAndANewFault()
+        {
+            var phoenixMeter = fixture.Open();
+            var reports = new BlockingCollection<MeterStatus>();
+            phoenixMeter.MeterStatusChanged += (sender, status) => reports.Add(status);
+            Action<MeterStatus> waitFor = expected =>
+            {
+                MeterStatus status;
+                do
+                {
+                    Assert.True(reports.TryTake(out status, 3000), "No " + expected);
+                }
+                while (status != expected);
+            };
+            try
+            {
+                // Not through SendCommand, which reads the sensor itself and leaves polling no
+                // change to find.
+                phoenixMeter.Meter.Query("SIM:SENS NONE");
+                waitFor(MeterStatus.SensorsRemoved);
+                Assert.False(phoenixMeter.Meter.HasSensor);
+                phoenixMeter.Meter.Query("SIM:SENS PMPRO");
+                waitFor(MeterStatus.SensorsAttached);
+                Assert.Equal(SensorType.PmPro, phoenixMeter.SelectedSensorType);
+                Device.FakeSystemFaults_AsUInt = (uint)SystemFaultBits.SensorMemory;
+                waitFor(MeterStatus.FaultDetected);
+            }
+            finally
+            {
+                Device.FakeSystemFaults_AsUInt = 0;
+                phoenixMeter.Close();
+            }
         }
 
         private class CountingContext : SynchronizationContext
