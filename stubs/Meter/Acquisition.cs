@@ -32,6 +32,7 @@ namespace MeterStandIn
         private readonly Stopwatch clock = Stopwatch.StartNew();
         private readonly Random random = new Random(17);
         private Run run;
+        private bool forceTrigger;
         private long lastPolledPulse = -1;
         private double zeroingUntil;
 
@@ -89,6 +90,17 @@ namespace MeterStandIn
             };
             commands["ACQ:STOP"] = parameters => { StopRun(); return "OK"; };
             commands["ACQ:DATA?"] = parameters => { Send(Fetch()); return null; };
+            // The trigger comes with the first sample after the command, so the samples due by
+            // now are taken first.
+            commands["TRIG:FORC"] = parameters =>
+            {
+                if (run != null)
+                {
+                    Advance(run);
+                }
+                forceTrigger = true;
+                return "OK";
+            };
 
             Register("MEAS", () => Sensor == null ? "NA" : Polled(false));
             Register("MEAS:PULS", () => Sensor == null || (Mode != "ENER" && Mode != "LPEM") ? "NA" : Polled(true));
@@ -231,7 +243,7 @@ namespace MeterStandIn
                         ? model.Previous > model.TriggerLevel && sample.Value <= model.TriggerLevel
                         : model.Previous < model.TriggerLevel && sample.Value >= model.TriggerLevel);
                     model.Previous = sample.Value;
-                    if (!crossed && !ForceTriggerRequested)
+                    if (!crossed && !forceTrigger)
                     {
                         model.Held.Add(sample);
                         // A pass holds at most Capacity samples, the trigger sample among them.
@@ -241,7 +253,7 @@ namespace MeterStandIn
                         }
                         continue;
                     }
-                    ForceTriggerRequested = false;
+                    forceTrigger = false;
                     sample.Flags |= TriggerSample;
                     model.State = "CAPT";
                     model.Taken = (uint)model.Held.Count;

@@ -22,7 +22,6 @@ namespace MeterStandIn
         public uint Faults;
         // Bits the acquisition side adds to the status register while it runs.
         public uint AcquisitionStatus;
-        public bool ForceTriggerRequested;
         // The ambient offset the last zeroing measured, in W.
         public double ZeroBaseline;
 
@@ -162,7 +161,6 @@ namespace MeterStandIn
             Register("TRIG:LEV:PCT:LIM", () => Real(MinimumTriggerPercent) + "," + Real(MaximumTriggerPercent));
             Register("TRIG:LPEM", () => TriggerLevelLpem, p => TriggerLevelLpem = Choice(p[0], new[] { "LOW", "HIGH" }, "LPEM trigger level"));
             Register("TRIG:WAIT", () => Bool(WaitForTrigger), p => WaitForTrigger = Switch(p[0]));
-            commands["TRIG:FORC"] = parameters => { ForceTriggerRequested = true; return "OK"; };
 
             // The stand-in's own commands, for the person at the bench: plug a sensor in or out, and
             // raise faults.

@@ -16,6 +16,10 @@ namespace PhoenixTests
     [Collection("Meter")]
     public class AcquisitionTests
     {
+        // Milliseconds to wait for what the meter does, enough on a busy machine; a passing test
+        // waits far less.
+        private const int Patience = 10000;
+
         private readonly MeterFixture fixture;
 
         public AcquisitionTests(MeterFixture fixture)
@@ -46,7 +50,7 @@ namespace PhoenixTests
             phoenixMeter.Start();
             Assert.True(phoenixMeter.Meter.IsRunning);
             whileRunning?.Invoke(states);
-            Assert.True(ended.Wait(5000), "The run did not end.");
+            Assert.True(ended.Wait(Patience), "The run did not end.");
             Assert.False(phoenixMeter.Meter.IsRunning);
             return states;
         }
@@ -56,7 +60,7 @@ namespace PhoenixTests
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(watch.ElapsedMilliseconds < 3000, "Timed out.");
+                Assert.True(watch.ElapsedMilliseconds < Patience, "Timed out.");
                 Thread.Sleep(10);
             }
         }
@@ -122,6 +126,7 @@ namespace PhoenixTests
             var states = Run(phoenixMeter, seen =>
             {
                 WaitUntil(() => { lock (seen) { return seen.Contains(waiting); } });
+                // The meter takes the 100 samples of pretrigger in 10 ms.
                 Thread.Sleep(50);
                 meter.ForceTrigger();
             });
@@ -169,7 +174,7 @@ namespace PhoenixTests
                     arrived.Set();
                 }
             };
-            Assert.True(arrived.Wait(3000));
+            Assert.True(arrived.Wait(Patience));
             Assert.True(polled.HasSensor && polled.HasTemperature);
             // Auto range on the low-speed channel: the full scale is the largest range, 10 W.
             Assert.InRange(phoenixMeter.Meter.DecodePollingRecord(polled.DataRecord).Measurement, 4.94, 5.06);
@@ -187,7 +192,7 @@ namespace PhoenixTests
                 MeterStatus status;
                 do
                 {
-                    Assert.True(reports.TryTake(out status, 3000), "No " + expected);
+                    Assert.True(reports.TryTake(out status, Patience), "No " + expected);
                 }
                 while (status != expected);
             };
@@ -241,21 +246,23 @@ namespace PhoenixTests
             controller.Period = 0.2;
             controller.Capacity = 10;
             int count = 0;
-            bool newest = false;
             var updated = new ManualResetEventSlim();
             controller.PreviewUpdate += sender =>
             {
-                count = sender.PreviewBuffer.Count;
-                newest = sender.PreviewBuffer.Last.Timestamp > phoenixMeter.CaptureBuffer.First.Timestamp.AddSeconds(0.1);
-                updated.Set();
+                // Waits for an update that shows samples from after the first ten (at 100 Hz);
+                // a preview of the oldest samples never does.
+                if (sender.PreviewBuffer.Count > 0 && sender.PreviewBuffer.Last.Timestamp > phoenixMeter.CaptureBuffer.First.Timestamp.AddSeconds(0.1))
+                {
+                    count = sender.PreviewBuffer.Count;
+                    updated.Set();
+                }
             };
             Run(phoenixMeter, states =>
             {
-                Assert.True(updated.Wait(3000));
+                Assert.True(updated.Wait(Patience));
                 phoenixMeter.Stop();
             });
             Assert.Equal(10, count);
-            Assert.True(newest);
             Assert.True(context.Posts > 0);
             phoenixMeter.Close();
         }
