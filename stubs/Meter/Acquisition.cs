@@ -24,7 +24,6 @@ namespace MeterStandIn
         // The bits of MeasurementFlags that the stand-in sets.
         private const uint CouldNotMeasure = 0x3;
         private const uint MissingSamples = 0x8;
-        private const uint Condition = 0x10;
         private const uint Calculating = 0x40;
         private const uint TriggerSample = 0x80;
         private const uint EnergyBoundary = 0x100;
@@ -184,11 +183,6 @@ namespace MeterStandIn
             {
                 sample.X = 0.3 + noise;
                 sample.Y = -0.2 - noise;
-            }
-            if ((Faults & 0x1) != 0)
-            {
-                // Optics over temperature shows in the sensor's condition.
-                sample.Flags |= Condition;
             }
             return sample;
         }

@@ -1,6 +1,6 @@
 // Stands in for the meter: a device on a serial line that answers the command set documented at
 // the top of 005_PhoenixLibrary/src/SCPI.cs, keeping real state. Run it as
-//   MeterStandIn <serial port> [--sensor NONE|THERMO|PMPRO|PYRO|OPTICAL|QUAD] [--firmware 2.3]
+//   MeterStandIn <serial port> [--sensor NONE|THERMO|PMPRO|PYRO|OPTICAL|QUAD]
 // It prints "Listening on <port>" once the port is open, and ends when the line goes away.
 //
 // The commands live in a table (StandInMeter.commands). This file and Settings.cs hold identity,
@@ -21,24 +21,18 @@ namespace MeterStandIn
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("usage: MeterStandIn <serial port> [--sensor TYPE] [--firmware VERSION]");
+                Console.Error.WriteLine("usage: MeterStandIn <serial port> [--sensor TYPE]");
                 return 2;
             }
-            string sensor = Option(args, "--sensor", "PMPRO");
-            string firmware = Option(args, "--firmware", "2.3");
+            int sensorOption = Array.IndexOf(args, "--sensor");
+            string sensor = sensorOption >= 0 && sensorOption + 1 < args.Length ? args[sensorOption + 1] : "PMPRO";
 
             using (var port = new SerialPort(args[0], 115200, Parity.None, 8, StopBits.One))
             {
                 port.NewLine = "\n";
                 port.Encoding = Encoding.UTF8;
                 port.Open();
-                var meter = new StandInMeter(sensor, firmware, line =>
-                {
-                    lock (port)
-                    {
-                        port.WriteLine(line);
-                    }
-                });
+                var meter = new StandInMeter(sensor, port.WriteLine);
                 Console.WriteLine("Listening on " + args[0]);
                 while (true)
                 {
@@ -59,12 +53,6 @@ namespace MeterStandIn
                     meter.Handle(line);
                 }
             }
-        }
-
-        private static string Option(string[] args, string name, string fallback)
-        {
-            int index = Array.IndexOf(args, name);
-            return index >= 0 && index + 1 < args.Length ? args[index + 1] : fallback;
         }
     }
 
@@ -90,10 +78,9 @@ namespace MeterStandIn
         private readonly Dictionary<string, Func<string[], string>> commands = new Dictionary<string, Func<string[], string>>(StringComparer.OrdinalIgnoreCase);
         private readonly Action<string> send;
 
-        public StandInMeter(string sensor, string firmware, Action<string> send)
+        public StandInMeter(string sensor, Action<string> send)
         {
             this.send = send;
-            Firmware = firmware;
             RegisterSettingCommands();
             RegisterAcquisitionCommands();
             AttachSensor(sensor);
@@ -102,7 +89,7 @@ namespace MeterStandIn
         partial void RegisterAcquisitionCommands();
 
         /// <summary>
-        /// Sends a line to the program; safe from any thread.
+        /// Sends a line to the program.
         /// </summary>
         public void Send(string line)
         {
@@ -132,10 +119,7 @@ namespace MeterStandIn
             {
                 try
                 {
-                    lock (this)
-                    {
-                        answer = handler(parameters);
-                    }
+                    answer = handler(parameters);
                 }
                 catch (Refusal refusal)
                 {

@@ -12,14 +12,13 @@ namespace MeterStandIn
     {
         public const string SystemType = "PX-2";
         public const string SerialNumber = "1000417";
+        public const string Firmware = "2.3";
         public const uint MaximumCapacity = 1000000;
         public const uint SnapshotMaximumCapacity = 250000;
         private const double MinimumTriggerPercent = 1;
         private const double MaximumTriggerPercent = 100;
 
-        public string Firmware;
         public SensorModel Sensor;
-        public uint Faults;
         // Bits the acquisition side adds to the status register while it runs.
         public uint AcquisitionStatus;
         // The ambient offset the last zeroing measured, in W.
@@ -108,7 +107,8 @@ namespace MeterStandIn
         {
             Register("*IDN", () => string.Join(",", SystemType, SerialNumber, Firmware));
             Register("SYST:STAT", () => "0x" + StatusRegister().ToString("X8"));
-            Register("SYST:FAUL", () => "0x" + Faults.ToString("X8"));
+            // The stand-in has no faults.
+            Register("SYST:FAUL", () => "0x00000000");
             Register("SYST:SENS", () => Sensor == null ? "SLEEP" : "READY");
             commands["SYST:REST"] = parameters => { Restore(); return "OK"; };
             Register("SYST:ZERO:BASE", () => Real(ZeroBaseline));
@@ -162,24 +162,14 @@ namespace MeterStandIn
             Register("TRIG:LPEM", () => TriggerLevelLpem, p => TriggerLevelLpem = Choice(p[0], new[] { "LOW", "HIGH" }, "LPEM trigger level"));
             Register("TRIG:WAIT", () => Bool(WaitForTrigger), p => WaitForTrigger = Switch(p[0]));
 
-            // The stand-in's own commands, for the person at the bench: plug a sensor in or out, and
-            // raise faults.
+            // The stand-in's own command, for the person at the bench: plug a sensor in or out.
             Register("SIM:SENS", null, p => AttachSensor(p[0]));
-            Register("SIM:FAUL", null, p => Faults = Hex(p[0]));
         }
 
         public uint StatusRegister()
         {
-            uint status = AcquisitionStatus;
-            if (Sensor != null)
-            {
-                status |= 0x0000000C;   // has a sensor, and it is identified
-            }
-            if (Faults != 0)
-            {
-                status |= 0x80000000;
-            }
-            return status;
+            // Has a sensor, and it is identified.
+            return AcquisitionStatus | (Sensor != null ? 0x0000000Cu : 0);
         }
 
         private bool NeedSensor()
@@ -353,17 +343,6 @@ namespace MeterStandIn
             if (!uint.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out value))
             {
                 throw new Refusal(101, "Not a whole number: " + text);
-            }
-            return value;
-        }
-
-        private static uint Hex(string text)
-        {
-            uint value;
-            string digits = text.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? text.Substring(2) : text;
-            if (!uint.TryParse(digits, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out value))
-            {
-                throw new Refusal(101, "Not a hexadecimal number: " + text);
             }
             return value;
         }
