@@ -77,7 +77,6 @@ namespace PhoenixLibrary
         }
 
         internal const string NotAvailable = "NA";
-        internal const string Ok = "OK";
         internal const string ErrorPrefix = "ERR";
 
         internal const string Identity = "*IDN";
