@@ -216,6 +216,15 @@ namespace PhoenixTests
             }
         }
 
+        [Fact]
+        public void ZeroingIsWaitedForUntilTheMeterHasFinished()
+        {
+            var phoenixMeter = fixture.Open();
+            Assert.False(phoenixMeter.ZeroMeter());
+            Assert.Equal("0", phoenixMeter.Meter.Query("SYST:ZERO?"));
+            phoenixMeter.Close();
+        }
+
         private class CountingContext : SynchronizationContext
         {
             public int Posts;
