@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using PhoenixLibrary;
@@ -76,6 +77,9 @@ namespace PhoenixTests
             meter.SelectedRange = 1;
             meter.ContinuousMode = false;
             meter.Capacity = 40;
+            string log = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            phoenixMeter.DataLogger.Destination = log;
+            phoenixMeter.DataLogging_Enabled(true);
 
             var states = Run(phoenixMeter);
             Assert.Equal(DAQ_State.Begin, states.First());
@@ -86,6 +90,9 @@ namespace PhoenixTests
             Assert.All(records, record => Assert.InRange(record.Measurement, 0.494, 0.506));
             Assert.All(records, record => Assert.Equal(period, record.Period));
             Assert.Equal(0.39, (records.Last().Timestamp - records.First().Timestamp).TotalSeconds, 6);
+            // The run's log, closed at its end: the column line and a line per record.
+            Assert.Equal(41, File.ReadAllLines(log).Length);
+            File.Delete(log);
             phoenixMeter.Close();
         }
 
