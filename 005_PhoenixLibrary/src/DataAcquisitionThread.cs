@@ -182,6 +182,11 @@ namespace PhoenixLibrary
                 {
                 }
             }
+            if (reports.Contains(MeterStatus.Disconnected))
+            {
+                // Polling would find the meter gone as well; it is reported once, here.
+                phoenixMeter.PollingThread.Stop();
+            }
             phoenixMeter.OnDAQ_StateChanged(DAQ_State.End, 100);
             foreach (MeterStatus report in reports)
             {
