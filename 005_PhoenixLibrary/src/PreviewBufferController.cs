@@ -10,14 +10,10 @@ namespace PhoenixLibrary
     /// </summary>
     public class PreviewBufferController
     {
-        private const uint MaximumCapacity = 3000;
-        private const double MinimumPeriod = 0.2;
-
         private readonly CaptureBuffer source;
         private readonly Meter meter;
         private readonly SynchronizationContext context;
         private readonly Timer timer;
-        private uint capacity = 1000;
         private double period = 0.5;
         private volatile bool running;
         // An update is posted and not yet run; ticks meanwhile are dropped.
@@ -31,6 +27,7 @@ namespace PhoenixLibrary
             // With no context (no UI thread) the updates come on the thread pool.
             context = SynchronizationContext.Current ?? new SynchronizationContext();
             timer = new Timer(Tick);
+            Capacity = 1000;
             PreviewBuffer = new CaptureBuffer(true);
         }
 
@@ -64,23 +61,19 @@ namespace PhoenixLibrary
         public event Action<PreviewBufferController> PreviewUpdate;
 
         /// <summary>
-        /// Number of preview samples, at most 3000.
+        /// Number of preview samples.
         /// </summary>
-        public uint Capacity
-        {
-            get { return capacity; }
-            set { capacity = Math.Min(value, MaximumCapacity); }
-        }
+        public uint Capacity { get; set; }
 
         /// <summary>
-        /// Seconds between updates, at least 0.2.
+        /// Seconds between updates.
         /// </summary>
         public double Period
         {
             get { return period; }
             set
             {
-                period = Math.Max(value, MinimumPeriod);
+                period = value;
                 if (running)
                 {
                     timer.Change(TimeSpan.FromSeconds(period), TimeSpan.FromSeconds(period));
@@ -144,7 +137,7 @@ namespace PhoenixLibrary
             {
                 return;
             }
-            PreviewBuffer.CopyTail(source, (int)capacity);
+            PreviewBuffer.CopyTail(source, (int)Capacity);
             PreviewUpdate?.Invoke(this);
         }
     }
