@@ -94,12 +94,12 @@ namespace PhoenixLibrary
 
         /// <summary>
         /// The samples per second the meter gives with the selected channel and mode, keeping one
-        /// sample of decimation and averaging over averaging.
+        /// sample of decimation (which only the 10 kHz sampling has) and averaging over averaging.
         /// </summary>
         public double EstimateSampleRate(uint decimation, uint averaging)
         {
-            double rate = HighSpeedChannel_IsSelected && !OperatingMode_IsEnergy ? SCPI.HighSpeedRate_Hz : SCPI.LowSpeedRate_Hz;
-            estimatedSampleRate = rate / Math.Max(decimation, 1u) / Math.Max(averaging, 1u);
+            double rate = HighSpeedChannel_IsSelected && !OperatingMode_IsEnergy ? SCPI.HighSpeedRate_Hz / Math.Max(decimation, 1u) : SCPI.LowSpeedRate_Hz;
+            estimatedSampleRate = rate / Math.Max(averaging, 1u);
             return estimatedSampleRate;
         }
     }
