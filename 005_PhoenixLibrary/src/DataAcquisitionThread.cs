@@ -148,8 +148,10 @@ namespace PhoenixLibrary
             {
                 failure = e;
             }
-            SetLogging(false);
+            // Not running first, so that logging turned on meanwhile cannot open a log that
+            // nothing would close.
             running = false;
+            SetLogging(false);
 
             var reports = new List<MeterStatus>();
             if (abortRequested)
@@ -179,6 +181,11 @@ namespace PhoenixLibrary
                 catch (Exception e) when (e is InvalidOperationException || e is MeterException)
                 {
                 }
+            }
+            if (reports.Contains(MeterStatus.Disconnected))
+            {
+                // Polling would find the meter gone as well; it is reported once, here.
+                phoenixMeter.PollingThread.Stop();
             }
             phoenixMeter.OnDAQ_StateChanged(DAQ_State.End, 100);
             foreach (MeterStatus report in reports)

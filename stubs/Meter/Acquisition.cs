@@ -24,7 +24,6 @@ namespace MeterStandIn
         // The bits of MeasurementFlags that the stand-in sets.
         private const uint CouldNotMeasure = 0x3;
         private const uint MissingSamples = 0x8;
-        private const uint Condition = 0x10;
         private const uint Calculating = 0x40;
         private const uint TriggerSample = 0x80;
         private const uint EnergyBoundary = 0x100;
@@ -32,6 +31,7 @@ namespace MeterStandIn
         private readonly Stopwatch clock = Stopwatch.StartNew();
         private readonly Random random = new Random(17);
         private Run run;
+        private bool forceTrigger;
         private long lastPolledPulse = -1;
         private double zeroingUntil;
 
@@ -89,6 +89,17 @@ namespace MeterStandIn
             };
             commands["ACQ:STOP"] = parameters => { StopRun(); return "OK"; };
             commands["ACQ:DATA?"] = parameters => { Send(Fetch()); return null; };
+            // The trigger comes with the first sample after the command, so the samples due by
+            // now are taken first.
+            commands["TRIG:FORC"] = parameters =>
+            {
+                if (run != null)
+                {
+                    Advance(run);
+                }
+                forceTrigger = true;
+                return "OK";
+            };
 
             Register("MEAS", () => Sensor == null ? "NA" : Polled(false));
             Register("MEAS:PULS", () => Sensor == null || (Mode != "ENER" && Mode != "LPEM") ? "NA" : Polled(true));
@@ -173,11 +184,6 @@ namespace MeterStandIn
                 sample.X = 0.3 + noise;
                 sample.Y = -0.2 - noise;
             }
-            if ((Faults & 0x1) != 0)
-            {
-                // Optics over temperature shows in the sensor's condition.
-                sample.Flags |= Condition;
-            }
             return sample;
         }
 
@@ -231,7 +237,7 @@ namespace MeterStandIn
                         ? model.Previous > model.TriggerLevel && sample.Value <= model.TriggerLevel
                         : model.Previous < model.TriggerLevel && sample.Value >= model.TriggerLevel);
                     model.Previous = sample.Value;
-                    if (!crossed && !ForceTriggerRequested)
+                    if (!crossed && !forceTrigger)
                     {
                         model.Held.Add(sample);
                         // A pass holds at most Capacity samples, the trigger sample among them.
@@ -241,7 +247,7 @@ namespace MeterStandIn
                         }
                         continue;
                     }
-                    ForceTriggerRequested = false;
+                    forceTrigger = false;
                     sample.Flags |= TriggerSample;
                     model.State = "CAPT";
                     model.Taken = (uint)model.Held.Count;

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using PhoenixLibrary;
@@ -15,6 +17,10 @@ namespace PhoenixTests
     [Collection("Meter")]
     public class AcquisitionTests
     {
+        // Milliseconds to wait for what the meter does, enough on a busy machine; a passing test
+        // waits far less.
+        private const int Patience = 10000;
+
         private readonly MeterFixture fixture;
 
         public AcquisitionTests(MeterFixture fixture)
@@ -45,7 +51,7 @@ namespace PhoenixTests
             phoenixMeter.Start();
             Assert.True(phoenixMeter.Meter.IsRunning);
             whileRunning?.Invoke(states);
-            Assert.True(ended.Wait(5000), "The run did not end.");
+            Assert.True(ended.Wait(Patience), "The run did not end.");
             Assert.False(phoenixMeter.Meter.IsRunning);
             return states;
         }
@@ -55,7 +61,7 @@ namespace PhoenixTests
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(watch.ElapsedMilliseconds < 3000, "Timed out.");
+                Assert.True(watch.ElapsedMilliseconds < Patience, "Timed out.");
                 Thread.Sleep(10);
             }
         }
@@ -71,6 +77,9 @@ namespace PhoenixTests
             meter.SelectedRange = 1;
             meter.ContinuousMode = false;
             meter.Capacity = 40;
+            string log = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            phoenixMeter.DataLogger.Destination = log;
+            phoenixMeter.DataLogging_Enabled(true);
 
             var states = Run(phoenixMeter);
             Assert.Equal(DAQ_State.Begin, states.First());
@@ -81,6 +90,9 @@ namespace PhoenixTests
             Assert.All(records, record => Assert.InRange(record.Measurement, 0.494, 0.506));
             Assert.All(records, record => Assert.Equal(period, record.Period));
             Assert.Equal(0.39, (records.Last().Timestamp - records.First().Timestamp).TotalSeconds, 6);
+            // The run's log, closed at its end: the column line and a line per record.
+            Assert.Equal(41, File.ReadAllLines(log).Length);
+            File.Delete(log);
             phoenixMeter.Close();
         }
 
@@ -121,6 +133,7 @@ namespace PhoenixTests
             var states = Run(phoenixMeter, seen =>
             {
                 WaitUntil(() => { lock (seen) { return seen.Contains(waiting); } });
+                // The meter takes the 100 samples of pretrigger in 10 ms.
                 Thread.Sleep(50);
                 meter.ForceTrigger();
             });
@@ -168,10 +181,54 @@ namespace PhoenixTests
                     arrived.Set();
                 }
             };
-            Assert.True(arrived.Wait(3000));
+            Assert.True(arrived.Wait(Patience));
             Assert.True(polled.HasSensor && polled.HasTemperature);
             // Auto range on the low-speed channel: the full scale is the largest range, 10 W.
             Assert.InRange(phoenixMeter.Meter.DecodePollingRecord(polled.DataRecord).Measurement, 4.94, 5.06);
+            phoenixMeter.Close();
+        }
+
+        [Fact]
+        public void PollingReportsASensorLeavingAndComingAndANewFault()
+        {
+            var phoenixMeter = fixture.Open();
+            var reports = new BlockingCollection<MeterStatus>();
+            phoenixMeter.MeterStatusChanged += (sender, status) => reports.Add(status);
+            Action<MeterStatus> waitFor = expected =>
+            {
+                MeterStatus status;
+                do
+                {
+                    Assert.True(reports.TryTake(out status, Patience), "No " + expected);
+                }
+                while (status != expected);
+            };
+            try
+            {
+                // Not through SendCommand, which reads the sensor itself and leaves polling no
+                // change to find.
+                phoenixMeter.Meter.Query("SIM:SENS NONE");
+                waitFor(MeterStatus.SensorsRemoved);
+                Assert.False(phoenixMeter.Meter.HasSensor);
+                phoenixMeter.Meter.Query("SIM:SENS PMPRO");
+                waitFor(MeterStatus.SensorsAttached);
+                Assert.Equal(SensorType.PmPro, phoenixMeter.SelectedSensorType);
+                Device.FakeSystemFaults_AsUInt = (uint)SystemFaultBits.SensorMemory;
+                waitFor(MeterStatus.FaultDetected);
+            }
+            finally
+            {
+                Device.FakeSystemFaults_AsUInt = 0;
+                phoenixMeter.Close();
+            }
+        }
+
+        [Fact]
+        public void ZeroingIsWaitedForUntilTheMeterHasFinished()
+        {
+            var phoenixMeter = fixture.Open();
+            Assert.False(phoenixMeter.ZeroMeter());
+            Assert.Equal("0", phoenixMeter.Meter.Query("SYST:ZERO?"));
             phoenixMeter.Close();
         }
 
@@ -205,21 +262,23 @@ namespace PhoenixTests
             controller.Period = 0.2;
             controller.Capacity = 10;
             int count = 0;
-            bool newest = false;
             var updated = new ManualResetEventSlim();
             controller.PreviewUpdate += sender =>
             {
-                count = sender.PreviewBuffer.Count;
-                newest = sender.PreviewBuffer.Last.Timestamp > phoenixMeter.CaptureBuffer.First.Timestamp.AddSeconds(0.1);
-                updated.Set();
+                // Waits for an update that shows samples from after the first ten (at 100 Hz);
+                // a preview of the oldest samples never does.
+                if (sender.PreviewBuffer.Count > 0 && sender.PreviewBuffer.Last.Timestamp > phoenixMeter.CaptureBuffer.First.Timestamp.AddSeconds(0.1))
+                {
+                    count = sender.PreviewBuffer.Count;
+                    updated.Set();
+                }
             };
             Run(phoenixMeter, states =>
             {
-                Assert.True(updated.Wait(3000));
+                Assert.True(updated.Wait(Patience));
                 phoenixMeter.Stop();
             });
             Assert.Equal(10, count);
-            Assert.True(newest);
             Assert.True(context.Posts > 0);
             phoenixMeter.Close();
         }
