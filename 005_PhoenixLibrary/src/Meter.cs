@@ -119,7 +119,7 @@ namespace PhoenixLibrary
                 TraceLogger.Answer(answer, polling);
                 if (answer.StartsWith(SCPI.ErrorPrefix, StringComparison.Ordinal))
                 {
-                    throw new MeterException(command, answer);
+                    throw new MeterException(answer);
                 }
                 return answer;
             }

@@ -7,18 +7,10 @@ namespace PhoenixLibrary
     /// </summary>
     public class MeterException : Exception
     {
-        public MeterException(string command, string answer)
+        public MeterException(string answer)
             : base(MessageOf(answer))
         {
-            Command = command;
-            int code;
-            int comma = answer.IndexOf(',');
-            string number = comma < 0 ? answer.Substring(SCPI.ErrorPrefix.Length) : answer.Substring(SCPI.ErrorPrefix.Length, comma - SCPI.ErrorPrefix.Length);
-            Code = int.TryParse(number.Trim(), out code) ? code : 0;
         }
-
-        public string Command { get; private set; }
-        public int Code { get; private set; }
 
         private static string MessageOf(string answer)
         {
