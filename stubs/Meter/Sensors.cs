@@ -29,7 +29,7 @@ namespace MeterStandIn
         {
             new SensorModel
             {
-                Type = "THERMO", Model = "TH-30", Serial = "T0411", Qualifier = "thermal, 30 W, 19 mm",
+                Type = "THERMO", Model = "StandIn-Thermal30", Serial = "T0411", Qualifier = "thermal, 30 W, 19 mm",
                 Channels = new[] { "LOW" }, Modes = new[] { "POW", "LPEM" },
                 Features = new[] { "TEMP", "SPEEDUP", "SMOOTH", "AOUT" },
                 LowRanges = new[] { 0, 0.3, 3, 30 }, HighRanges = new double[0],
@@ -38,7 +38,7 @@ namespace MeterStandIn
             },
             new SensorModel
             {
-                Type = "PMPRO", Model = "FT-10", Serial = "F2207", Qualifier = "fast thermal, 10 W, 10 mm",
+                Type = "PMPRO", Model = "StandIn-FastThermal10", Serial = "F2207", Qualifier = "fast thermal, 10 W, 10 mm",
                 Channels = new[] { "LOW", "HIGH" }, Modes = new[] { "POW", "ENER", "LPEM", "VOLT" },
                 Features = new[] { "TEMP", "SPEEDUP", "SMOOTH", "AOUT", "FASTENERGY" },
                 LowRanges = new[] { 0, 0.1, 1, 10 }, HighRanges = new[] { 0.1, 1, 10 },
@@ -47,7 +47,7 @@ namespace MeterStandIn
             },
             new SensorModel
             {
-                Type = "PYRO", Model = "PE-25", Serial = "P0093", Qualifier = "pyroelectric, 25 mm",
+                Type = "PYRO", Model = "StandIn-Pyro25", Serial = "P0093", Qualifier = "pyroelectric, 25 mm",
                 Channels = new[] { "HIGH" }, Modes = new[] { "ENER" }, Features = new[] { "AOUT" },
                 LowRanges = new double[0], HighRanges = new[] { 0.0002, 0.002, 0.02, 0.2 },
                 Wavelengths = new uint[] { 266, 532, 1064 }, DefaultWavelength = 1064, MinWavelength = 190, MaxWavelength = 12000,
@@ -55,7 +55,7 @@ namespace MeterStandIn
             },
             new SensorModel
             {
-                Type = "OPTICAL", Model = "OP-2", Serial = "O1530", Qualifier = "silicon photodiode",
+                Type = "OPTICAL", Model = "StandIn-Photodiode2", Serial = "O1530", Qualifier = "silicon photodiode",
                 Channels = new[] { "LOW", "HIGH" }, Modes = new[] { "POW" }, Features = new[] { "TEMP", "AOUT" },
                 LowRanges = new[] { 0, 2e-6, 2e-5, 2e-4, 2e-3, 2e-2 }, HighRanges = new[] { 2e-6, 2e-5, 2e-4, 2e-3, 2e-2 },
                 Wavelengths = new uint[] { 633, 850, 1064 }, DefaultWavelength = 633, MinWavelength = 400, MaxWavelength = 1100,
@@ -63,7 +63,7 @@ namespace MeterStandIn
             },
             new SensorModel
             {
-                Type = "QUAD", Model = "QD-10", Serial = "Q0310", Qualifier = "thermal quadrant, 10 mm",
+                Type = "QUAD", Model = "StandIn-Quad10", Serial = "Q0310", Qualifier = "thermal quadrant, 10 mm",
                 Channels = new[] { "LOW" }, Modes = new[] { "POW" }, Features = new[] { "TEMP" },
                 LowRanges = new double[] { 0, 1, 10 }, HighRanges = new double[0],
                 Wavelengths = new uint[] { 1064, 10600 }, DefaultWavelength = 1064, MinWavelength = 190, MaxWavelength = 11000,

@@ -27,7 +27,7 @@ namespace PhoenixTests
             Assert.True(phoenixMeter.IsOpen);
             Assert.Equal("PX-2", phoenixMeter.Meter.SystemType);
             Assert.Equal(SensorType.PmPro, phoenixMeter.SelectedSensorType);
-            Assert.Equal("FT-10", phoenixMeter.SelectedSensor.ModelName);
+            Assert.Equal("StandIn-FastThermal10", phoenixMeter.SelectedSensor.ModelName);
             Assert.True(phoenixMeter.Meter.HasSensor && phoenixMeter.Meter.IsDualSpeed);
             Assert.False(phoenixMeter.Meter.ObsoleteHardwareOrFirmware());
 
