@@ -37,7 +37,7 @@
 //           (0x3) say the meter could not measure, e.g. the sensor was unplugged: the run ends
 //           with that record.
 //   period  energy mode: µs since the previous pulse; otherwise 0
-//   x,y     quad sensors: the beam position in mm
+//   x,y     quad sensors: the beam position, as a fraction of the aperture's radius (-1 to 1)
 //   seq     the sample's number in the run, when CONF:SEQ is 1 (never in a polled record)
 //
 // Polling and zeroing

@@ -141,7 +141,7 @@ namespace MeterStandIn
             Register("CONF:SMOO", () => Bool(Smoothing), p => Smoothing = Feature("SMOOTH", Switch(p[0])));
             Register("CONF:AOUT", () => AnalogOutput, p => AnalogOutput = Choice(p[0], new[] { "LOW", "HIGH" }, "analog output level"));
             Register("CONF:DEC", () => Bool(Decimation), p => Decimation = Switch(p[0]));
-            Register("CONF:DEC:RATE", () => DecimationRate.ToString(), p => DecimationRate = (uint)Within(Whole(p[0]), 1, 10000, "The decimation rate"));
+            Register("CONF:DEC:RATE", () => DecimationRate.ToString(), p => DecimationRate = (uint)Within(Whole(p[0]), 1, uint.MaxValue, "The decimation rate"));
 
             Register("CONF:CONT", () => Bool(Continuous), p => Continuous = Switch(p[0]));
             Register("CONF:CAP", () => Capacity.ToString(), p => SetCapacity(Whole(p[0])));
