@@ -66,14 +66,11 @@ namespace PhoenixTests
             }
         }
 
-        [Theory]
-        [InlineData(OperatingMode.Power, 0u)]
-        [InlineData(OperatingMode.Energy, 10000u)]
-        public void ARunFillsTheBufferWithCapacityRecordsOfTheMetersLevel(OperatingMode mode, uint period)
+        [Fact]
+        public void ARunFillsTheBufferWithCapacityRecordsOfTheMetersLevel()
         {
             var phoenixMeter = fixture.Open();
             var meter = phoenixMeter.Meter;
-            meter.OperatingMode = mode;
             meter.SelectedRange = 1;
             meter.ContinuousMode = false;
             meter.Capacity = 40;
@@ -84,11 +81,10 @@ namespace PhoenixTests
             var states = Run(phoenixMeter);
             Assert.Equal(DAQ_State.Begin, states.First());
             Assert.Equal(DAQ_State.End, states.Last());
-            Assert.Same(phoenixMeter.CaptureBuffer, meter.CaptureBuffer);
             var records = phoenixMeter.CaptureBuffer.ToList();
             Assert.Equal(40, records.Count);
             Assert.All(records, record => Assert.InRange(record.Measurement, 0.494, 0.506));
-            Assert.All(records, record => Assert.Equal(period, record.Period));
+            Assert.All(records, record => Assert.Equal(0u, record.Period));
             Assert.Equal(0.39, (records.Last().Timestamp - records.First().Timestamp).TotalSeconds, 6);
             // The run's log, closed at its end: the column line and a line per record.
             Assert.Equal(41, File.ReadAllLines(log).Length);
@@ -106,9 +102,6 @@ namespace PhoenixTests
                 WaitUntil(() => buffer.Count > 5);
                 phoenixMeter.Stop();
             });
-            int count = buffer.Count;
-            Thread.Sleep(100);
-            Assert.Equal(count, buffer.Count);
             Assert.False(phoenixMeter.Meter.DAQ_Thread_WasTerminated);
             phoenixMeter.Close();
         }

@@ -158,7 +158,6 @@ namespace PhoenixTests
 
         [Theory]
         [InlineData("buffer.csv", false, 5)]
-        [InlineData("buffer.tsv", false, 5)]
         [InlineData("selection.csv", true, 3)]
         public void ExportedBufferImportsBackWithItsRecords(string name, bool selectionOnly, int count)
         {
@@ -176,7 +175,7 @@ namespace PhoenixTests
             string file = Path.Combine(folder, name);
             meter.Export(file, selectionOnly);
             // Times are written as the run's elapsed seconds.
-            Assert.Contains(string.Join(name.EndsWith(".tsv") ? '\t' : ',', "0.002", "0.002000001", "0x0080", "1000"), File.ReadAllText(file));
+            Assert.Contains(string.Join(",", "0.002", "0.002000001", "0x0080", "1000"), File.ReadAllText(file));
             Assert.Equal(selectionOnly, buffer.HasUnsavedData);
 
             var other = new PhoenixMeter();

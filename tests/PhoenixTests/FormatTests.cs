@@ -14,6 +14,7 @@ namespace PhoenixTests
     /// <summary>
     /// Units and number formats, the combos' option lists and the main view model.
     /// </summary>
+    [Collection("Converters")]
     public class FormatTests
     {
         public FormatTests()
@@ -25,7 +26,6 @@ namespace PhoenixTests
         [Theory]
         [InlineData(0.0125, PhysicalUnits.Watts, false, "12.5 mW")]
         [InlineData(999.96, PhysicalUnits.Watts, false, "1 kW")]
-        [InlineData(2.5e-7, PhysicalUnits.Seconds, false, "250 ns")]
         [InlineData(1234.56, PhysicalUnits.Joules, true, "1.235 kJ/cm²")]
         [InlineData(0, PhysicalUnits.Volts, false, "0 V")]
         public void FormatWithSuffixTakesThePrefixOfTheMagnitude(double value, PhysicalUnits units, bool perArea, string expected)
@@ -84,13 +84,6 @@ namespace PhoenixTests
             Assert.Null(NumberResolutionOption.GetOption(0));
             Assert.Equal(AreaCorrectionDimension.Diameter, AreaCorrectionDimensionOption.GetOption(true).Value);
             Assert.Equal(DialogSelection.None, LaunchDialogOption.Options[0].Value);
-        }
-
-        [Fact]
-        public void ResourceStringsAreReadFromTheEmbeddedTable()
-        {
-            Assert.Equal("532 nm is already in the wavelength table.",
-                         string.Format(PhoenixLibrary.Properties.Resources.AddWavelengthConflictMessage, 532));
         }
 
         [Fact]

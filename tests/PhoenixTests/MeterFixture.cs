@@ -13,13 +13,14 @@ namespace PhoenixTests
 {
     /// <summary>
     /// Links two pseudo-terminals with socat and runs the meter stand-in on one end; the tests open
-    /// the other end (PortName) as the program opens a serial port. Everything stops when the tests
-    /// of the "Meter" collection are done.
+    /// the other end (PortName) as the program opens a serial port. A second pair has nothing on its
+    /// far end (SilentPortName). Everything stops when the tests of the "Meter" collection are done.
     /// </summary>
     public sealed class MeterFixture : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "meter-" + Guid.NewGuid().ToString("N"));
         private readonly Process socat;
+        private readonly Process silentSocat;
         private readonly Process standIn;
 
         public MeterFixture()
@@ -27,15 +28,17 @@ namespace PhoenixTests
             Directory.CreateDirectory(folder);
             string meterEnd = Path.Combine(folder, "meter");
             PortName = Path.Combine(folder, "program");
+            SilentPortName = Path.Combine(folder, "silent");
             try
             {
                 socat = Start("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", meterEnd, PortName));
+                silentSocat = Start("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={0}.end", SilentPortName));
             }
             catch (Win32Exception e)
             {
                 throw new InvalidOperationException("The meter tests need socat (apt-get install socat).", e);
             }
-            for (int i = 0; i < 100 && !(File.Exists(meterEnd) && File.Exists(PortName)); i++)
+            for (int i = 0; i < 100 && !(File.Exists(meterEnd) && File.Exists(PortName) && File.Exists(SilentPortName)); i++)
             {
                 Thread.Sleep(50);
             }
@@ -56,6 +59,11 @@ namespace PhoenixTests
         /// The serial port the program opens.
         /// </summary>
         public string PortName { get; private set; }
+
+        /// <summary>
+        /// A serial port where no meter answers.
+        /// </summary>
+        public string SilentPortName { get; private set; }
 
         /// <summary>
         /// A PhoenixMeter opened on the stand-in, by default with the meter's factory settings.
@@ -84,7 +92,7 @@ namespace PhoenixTests
 
         public void Dispose()
         {
-            foreach (var process in new[] { standIn, socat })
+            foreach (var process in new[] { standIn, socat, silentSocat })
             {
                 if (process != null && !process.HasExited)
                 {

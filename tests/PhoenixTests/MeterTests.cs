@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using PhoenixLibrary;
 using SharedLibrary;
@@ -128,13 +129,12 @@ namespace PhoenixTests
         }
 
         [Fact]
-        public void OpeningAPortThatDoesNotExistThrowsAndLeavesAClosedMeter()
+        public void OpeningAPortWhereNoMeterAnswersSaysSoAndLeavesTheMeterClosed()
         {
             var phoenixMeter = new PhoenixMeter();
-            Assert.ThrowsAny<Exception>(() => phoenixMeter.Open(new Channel_SerialPort("/nonexistent/port")));
+            var refusal = Assert.Throws<IOException>(() => phoenixMeter.Open(new Channel_SerialPort(fixture.SilentPortName)));
+            Assert.Equal(string.Format("No meter answered on {0}.", fixture.SilentPortName), refusal.Message);
             Assert.False(phoenixMeter.IsOpen);
-            phoenixMeter.Close();
-            Assert.Equal(OperatingMode.Power, phoenixMeter.Meter.OperatingMode);
         }
     }
 
