@@ -248,6 +248,9 @@ namespace PhoenixConnection
             // box.
             PollingThread.Suspend();
             Meter.SystemRestore();
+            // As after Import Settings: the controls, units and polling mode follow the restored
+            // settings.
+            UpdateMeterControls();
             MessageBox.Show(PhoenixLibrary.Properties.Resources.SystemRestoreMessage, PhoenixLibrary.Properties.Resources.SystemRestoreTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
             PollingThread.Resume();
         }
