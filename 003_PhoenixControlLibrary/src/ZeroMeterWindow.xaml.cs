@@ -75,9 +75,9 @@ namespace PhoenixControlLibrary
 		"This reconfiguration can change the range list and selected range. " )]
 		public new bool? ShowDialog()
 		{
-			// Hides the base method only to carry the API text; the return value is the base
-			// window's DialogResult, which this class never sets.
-			return base.ShowDialog();
+			// True when a zero finished and closed the window, false after Cancel.
+			base.ShowDialog();
+			return Zeroed;
 		}
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -102,6 +102,9 @@ namespace PhoenixControlLibrary
 		protected ShowBusy ShowBusy;
 
 		protected Thread TheThread;
+
+		// Set when a zero finished and closed the window.
+		protected bool Zeroed;
 
 		public void StartThread()
 		{
@@ -133,7 +136,7 @@ namespace PhoenixControlLibrary
 		{
 			// Invoke is synchronous, so the thread ends only after the UI has handled the close;
 			// if the window is already closed this still calls Close on it.
-			Dispatcher.Invoke(new Action( ()=> Close()));
+			Dispatcher.Invoke(new Action( ()=> { Zeroed = true; Close(); }));
 		}
 
 		public void InvokeShowError()
