@@ -14,6 +14,9 @@ namespace PhoenixControlLibrary
             Title = "Error Log";
             // The log takes no commands, unlike the communications transcript.
             CommandEntry.Visibility = Visibility.Collapsed;
+            // A reported error shows the log; the program turns this off only while the meter is
+            // unplugged.
+            ShowWhenTextAdded = true;
         }
     }
 }
