@@ -5,12 +5,12 @@ using System.IO;
 namespace PhoenixLibrary
 {
     /// <summary>
-    /// Opens the help file that is installed beside the program.
+    /// Opens the help pages that are installed beside the program, through the shell.
     /// </summary>
     public static class Help
     {
-        private const string HelpFileName = "PhoenixConnection.chm";
-        private const string SnapshotTopic = "SnapshotMode.htm";
+        internal const string HelpFileName = "PhoenixConnection.htm";
+        internal const string SnapshotTopic = "SnapshotMode.htm";
 
         private static string HelpFile
         {
@@ -24,7 +24,7 @@ namespace PhoenixLibrary
 
         public static void LaunchSnapshotHelpTopic()
         {
-            Process.Start(new ProcessStartInfo("hh.exe", string.Format("\"{0}::/{1}\"", HelpFile, SnapshotTopic)) { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, SnapshotTopic)) { UseShellExecute = true });
         }
     }
 }

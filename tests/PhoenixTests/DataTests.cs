@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using PhoenixLibrary;
 using SharedLibrary;
 using Xunit;
@@ -31,6 +32,13 @@ namespace PhoenixTests
                 buffer.Add(Record(i, values[i]));
             }
             return buffer;
+        }
+
+        [Fact]
+        public void TheHelpPagesThatHelpOpensShipBesideTheProgram()
+        {
+            string program = typeof(DataTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(attribute => attribute.Key == "Program").Value;
+            Assert.True(File.Exists(Path.Combine(program, Help.HelpFileName)) && File.Exists(Path.Combine(program, Help.SnapshotTopic)));
         }
 
         [Fact]
