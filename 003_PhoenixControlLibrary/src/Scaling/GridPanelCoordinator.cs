@@ -95,12 +95,11 @@ namespace PhoenixControlLibrary.Scaling
                     // converter.
                     if (fields.Length == LayoutFieldCount)
                     {
+                        // Visibility is set first because its setter writes Length and SavedLength
+                        // when it changes state; the lengths read after it then stand.
+                        IsVisible = GetBool(fields[2]);
                         Length = (GridLength)GLConverter.ConvertFromString(fields[0]);
                         SavedLength = (GridLength)GLConverter.ConvertFromString(fields[1]);
-                        // Visibility is set last because its setter reads Length and SavedLength;
-                        // when it changes state it overwrites the Length just read, either
-                        // restoring SavedLength or setting it to zero.
-                        IsVisible = GetBool(fields[2]);
                     }
                 }
                 // "," was the original field separator - here for legacy support
@@ -109,9 +108,9 @@ namespace PhoenixControlLibrary.Scaling
                     var fields = value.Split(LegacyLayoutFieldSeparatorChar);
                     if (fields.Length == LayoutFieldCount)
                     {
+                        IsVisible = GetBool(fields[2]);
                         Length = (GridLength)GLConverter.ConvertFromString(fields[0]);
                         SavedLength = (GridLength)GLConverter.ConvertFromString(fields[1]);
-                        IsVisible = GetBool(fields[2]);
                     }
                 }
             }
