@@ -104,7 +104,8 @@ namespace PhoenixLibrary
         public void Shutdown(Action saveSettings)
         {
             saveSettings();
-            Close();
+            // Through the meter: a program that is ending hears of no disconnection.
+            Meter.Close();
             // The acquisition may still be on its way out; the log is complete in any case.
             DataLogger.Close();
         }

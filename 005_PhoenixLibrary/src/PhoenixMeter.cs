@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 
 namespace PhoenixLibrary
 {
@@ -26,13 +27,20 @@ namespace PhoenixLibrary
         public DataLogger DataLogger { get; private set; }
 
         /// <summary>
-        /// Raised from the thread that notices the change.
+        /// Raised from the thread that notices the change. Disconnected comes once for each
+        /// opening: when the meter is found gone or when Close closes it, whichever is first.
         /// </summary>
         public event EventHandler<MeterStatus> MeterStatusChanged;
 
+        // 1 from an opening until its Disconnected is raised.
+        private int connected;
+
         internal void OnMeterStatusChanged(MeterStatus status)
         {
-            MeterStatusChanged?.Invoke(this, status);
+            if (status != MeterStatus.Disconnected || Interlocked.Exchange(ref connected, 0) == 1)
+            {
+                MeterStatusChanged?.Invoke(this, status);
+            }
         }
 
         /// <summary>
@@ -76,12 +84,22 @@ namespace PhoenixLibrary
         public void Open(Channel_SerialPort channel)
         {
             Meter.Open(channel);
+            connected = 1;
             OnOpened();
         }
 
+        /// <summary>
+        /// Raises Disconnected, holding no lock, when it closes an open meter whose loss was not
+        /// reported yet; closing a closed meter raises nothing.
+        /// </summary>
         public void Close()
         {
+            bool wasOpen = Meter.Channel != null;
             Meter.Close();
+            if (wasOpen)
+            {
+                OnMeterStatusChanged(MeterStatus.Disconnected);
+            }
         }
     }
 }

@@ -37,6 +37,29 @@ namespace PhoenixTests
         }
 
         [Fact]
+        public void CloseReportsTheDisconnectionOnceForEachOpening()
+        {
+            var phoenixMeter = fixture.Open();
+            int disconnections = 0;
+            // As the program's handler does, the meter is closed again on the report.
+            phoenixMeter.MeterStatusChanged += (sender, status) =>
+            {
+                if (status == MeterStatus.Disconnected)
+                {
+                    disconnections++;
+                    phoenixMeter.Close();
+                }
+            };
+            phoenixMeter.Close();
+            phoenixMeter.Close();
+            Assert.Equal(1, disconnections);
+
+            phoenixMeter.Open(new Channel_SerialPort(fixture.PortName));
+            phoenixMeter.Close();
+            Assert.Equal(2, disconnections);
+        }
+
+        [Fact]
         public void SettingsReachTheMeterAndAreReadAtTheNextOpen()
         {
             var phoenixMeter = fixture.Open();
