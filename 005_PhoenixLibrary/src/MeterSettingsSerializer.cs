@@ -28,7 +28,7 @@ namespace PhoenixLibrary
         {
             nameof(Meter.OperatingMode), nameof(Meter.HighSpeedChannel_IsSelected), nameof(Meter.SelectedRange),
             nameof(Meter.WavelengthCorrection),
-            nameof(Meter.AreaCorrectionIsDiameter), nameof(Meter.AreaCorrectionValue), nameof(Meter.AreaCorrection_Enabled),
+            nameof(Meter.AreaCorrectionValue), nameof(Meter.AreaCorrectionIsDiameter), nameof(Meter.AreaCorrection_Enabled),
             nameof(Meter.GainCompensationFactor), nameof(Meter.GainCompensation_Enabled),
             nameof(Meter.Speedup_Enabled), nameof(Meter.SmoothingEnabled), nameof(Meter.AnalogOutputLevel),
             nameof(Meter.DecimationRate), nameof(Meter.Decimation_Enabled),
@@ -70,6 +70,9 @@ namespace PhoenixLibrary
             ScaleManagerHorizontal_Settings = (string)root.Element(nameof(ScaleManagerHorizontal_Settings));
             ScaleManagerVertical_Settings = (string)root.Element(nameof(ScaleManagerVertical_Settings));
             ScaleManagerTuning_Settings = (string)root.Element(nameof(ScaleManagerTuning_Settings));
+            // The meter turns to diameter only while its value is inside the diameter limits, which
+            // the area limits take in: so the value is loaded as an area first, then its dimension.
+            Meter.AreaCorrectionIsDiameter = false;
             LoadProperties(root.Element(nameof(Meter)), Meter, MeterSettings);
             LoadProperties(root.Element(nameof(PreviewBufferController)), PreviewBufferController, PreviewSettings);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using PhoenixLibrary;
 using SharedLibrary;
@@ -80,6 +81,33 @@ namespace PhoenixTests
             Assert.Equal(0.5, meter.TriggerLevel, 6);
             Assert.True(meter.AreaCorrection_Enabled && meter.AreaCorrectionIsDiameter);
             Assert.Equal(2, meter.AreaCorrectionValue);
+            meter.Close();
+        }
+
+        [Fact]
+        public void ASettingsFileBringsBackTheAreaCorrectionAsDiameterOrArea()
+        {
+            var phoenixMeter = fixture.Open();
+            var meter = phoenixMeter.Meter;
+            var serializer = new MeterSettingsSerializer(meter, phoenixMeter.PreviewBufferController, phoenixMeter.ErrorLogger);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".phocon");
+            Action<bool, double> setArea = (diameter, value) =>
+            {
+                meter.AreaCorrectionIsDiameter = false;
+                meter.AreaCorrectionValue = value;
+                meter.AreaCorrectionIsDiameter = diameter;
+            };
+            // 60 is outside the diameter limits, so the meter refuses diameter mode while it holds it.
+            foreach (bool diameter in new[] { true, false })
+            {
+                setArea(diameter, diameter ? 6 : 60);
+                serializer.Save(file);
+                setArea(!diameter, diameter ? 60 : 6);
+                serializer.Load(file);
+                Assert.Equal((diameter, diameter ? 6.0 : 60.0), (meter.AreaCorrectionIsDiameter, meter.AreaCorrectionValue));
+            }
+            Assert.Equal("", phoenixMeter.ErrorLogger.TranscriptBuffer.Contents);
+            File.Delete(file);
             meter.Close();
         }
 
