@@ -590,7 +590,7 @@ namespace PhoenixLibrary
         public OperatingMode OperatingMode
         {
             get { return SCPI.FromWord<OperatingMode>(Get(SCPI.Mode), SCPI.ModeWords); }
-            set { Set(SCPI.Mode, SCPI.Word(value, SCPI.ModeWords), RangeSettings.Concat(TriggerLevelSettings).ToArray()); }
+            set { Set(SCPI.Mode, SCPI.Word(value, SCPI.ModeWords), RangeSettings.Concat(TriggerLevelSettings).Append(SCPI.Snapshot).ToArray()); }
         }
 
         public bool OperatingMode_IsPower
@@ -629,7 +629,7 @@ namespace PhoenixLibrary
         public bool HighSpeedChannel_IsSelected
         {
             get { return SelectedChannel == MeasurementChannelFlags.HighSpeed; }
-            set { Set(SCPI.Channel, value ? SCPI.HighChannel : SCPI.LowChannel, RangeSettings.Concat(TriggerLevelSettings).ToArray()); }
+            set { Set(SCPI.Channel, value ? SCPI.HighChannel : SCPI.LowChannel, RangeSettings.Concat(TriggerLevelSettings).Append(SCPI.Snapshot).ToArray()); }
         }
 
         public bool HighSpeedAllowed
@@ -673,7 +673,7 @@ namespace PhoenixLibrary
         public double SelectedRange
         {
             get { return GetReal(SCPI.Range); }
-            set { Set(SCPI.Range, value, TriggerLevelSettings); }
+            set { Set(SCPI.Range, value, TriggerLevelSettings.Append(SCPI.Snapshot).ToArray()); }
         }
 
         public bool AutoRangeSelected
@@ -983,7 +983,7 @@ namespace PhoenixLibrary
         public uint Capacity
         {
             get { return GetUInt(SCPI.Capacity); }
-            set { Set(SCPI.Capacity, value, SCPI.PreTrigger); }
+            set { Set(SCPI.Capacity, value, SCPI.PreTrigger, SCPI.Snapshot); }
         }
 
         public uint MaximumCapacity

@@ -112,6 +112,30 @@ namespace PhoenixTests
         }
 
         [Fact]
+        public void ASettingThatEndsSnapshotModeShowsItEnded()
+        {
+            var meter = fixture.Open().Meter;
+            // The stand-in's high-speed channel has no auto range, so no range change ends it.
+            var changes = new Action[]
+            {
+                () => meter.OperatingMode = OperatingMode.Energy,
+                () => meter.HighSpeedChannel_IsSelected = false,
+                () => meter.Capacity = meter.SnapshotMaxCapacity + 1,
+            };
+            foreach (Action change in changes)
+            {
+                meter.OperatingMode = OperatingMode.Power;
+                meter.HighSpeedChannel_IsSelected = true;
+                meter.SelectedRange = 1;
+                meter.Capacity = 500;
+                meter.SnapshotModeEnabled = true;
+                change();
+                Assert.False(meter.SnapshotModeEnabled);
+            }
+            meter.Close();
+        }
+
+        [Fact]
         public void AnOutOfRangeTriggerLevelIsRefusedWithItsMessage()
         {
             var meter = fixture.Open().Meter;
