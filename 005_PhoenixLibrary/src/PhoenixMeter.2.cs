@@ -70,13 +70,14 @@ namespace PhoenixLibrary
         }
 
         /// <summary>
-        /// Sizes the capture buffer to the meter's capacity and notes the sensor and sample rate
-        /// the run's samples will have.
+        /// Sizes the capture buffer to the meter's capacity and notes the sensor, units and sample
+        /// rate the run's samples will have: the units the program selected, not an import's.
         /// </summary>
         public void PrepareToStart()
         {
             InitializeBuffers();
             CaptureBuffer.Sensor_IsPyro = Meter.Sensor_IsPyro;
+            CaptureBuffer.SetUnits(Units.SelectedUnits);
             Meter.EstimateSampleRate(Meter.Decimation_Enabled ? Meter.DecimationRate : 1, 1);
             Timestamper.SamplePeriod = 1 / Meter.EstimatedSampleRate_Hz;
         }

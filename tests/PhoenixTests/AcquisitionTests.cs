@@ -97,6 +97,26 @@ namespace PhoenixTests
         }
 
         [Fact]
+        public void ARunHasTheSelectedUnitsNotThoseOfTheLastImport()
+        {
+            var phoenixMeter = fixture.Open();
+            phoenixMeter.Meter.ContinuousMode = false;
+            phoenixMeter.Meter.Capacity = 10;
+            // As the program selects them in power mode.
+            Units.SelectedUnits = Units.Watts;
+            Run(phoenixMeter);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            phoenixMeter.CaptureBuffer.SetUnits(Units.Joules);
+            phoenixMeter.Export(file, false);
+            phoenixMeter.Import(file);
+            File.Delete(file);
+
+            Run(phoenixMeter);
+            Assert.Same(Units.Watts, phoenixMeter.CaptureBuffer.Units);
+            phoenixMeter.Close();
+        }
+
+        [Fact]
         public void StopEndsAContinuousRun()
         {
             var phoenixMeter = fixture.Open();
