@@ -130,7 +130,7 @@ namespace PhoenixLibrary
             {
                 Meter.Command(SCPI.AcquisitionStop);
             }
-            catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException || e is MeterException)
+            catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException || e is UnauthorizedAccessException || e is MeterException)
             {
                 // The meter is going or gone; the run ends with it.
             }
@@ -158,7 +158,7 @@ namespace PhoenixLibrary
             {
                 failure = null;
             }
-            else if (failure is TimeoutException || failure is IOException)
+            else if (failure is TimeoutException || failure is IOException || failure is UnauthorizedAccessException)
             {
                 reports.Add(MeterStatus.Disconnected);
             }
@@ -174,7 +174,7 @@ namespace PhoenixLibrary
                     // current when the program asks why the run ended.
                     reports = Meter.ReadStatus();
                 }
-                catch (Exception e) when (e is TimeoutException || e is IOException)
+                catch (Exception e) when (e is TimeoutException || e is IOException || e is UnauthorizedAccessException)
                 {
                     reports.Add(MeterStatus.Disconnected);
                 }

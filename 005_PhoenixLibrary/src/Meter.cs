@@ -100,8 +100,8 @@ namespace PhoenixLibrary
 
         /// <summary>
         /// Sends one line and returns the answer. Throws MeterException when the meter refuses it,
-        /// TimeoutException or IOException when the meter is gone. Polling lines may be hidden from
-        /// the transcript.
+        /// TimeoutException or IOException when the meter is gone (UnauthorizedAccessException on
+        /// Windows, when its USB port is pulled). Polling lines may be hidden from the transcript.
         /// </summary>
         internal string Query(string command, bool polling = false)
         {

@@ -130,7 +130,7 @@ namespace PhoenixLibrary
             {
                 Meter.Command(SCPI.Zero);
             }
-            catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException || e is MeterException)
+            catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException || e is UnauthorizedAccessException || e is MeterException)
             {
                 return true;
             }
@@ -157,7 +157,7 @@ namespace PhoenixLibrary
                 Meter.ReadSensorAndSettings();
                 return false;
             }
-            catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException || e is MeterException)
+            catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException || e is UnauthorizedAccessException || e is MeterException)
             {
                 // A meter that stops answering has not finished zeroing either.
                 return true;

@@ -102,7 +102,7 @@ namespace PhoenixLibrary
                 {
                     // A refused poll is left out.
                 }
-                catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException)
+                catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException || e is UnauthorizedAccessException)
                 {
                     // A meter closed meanwhile is no disconnection.
                     if (IsCurrent(mine))
