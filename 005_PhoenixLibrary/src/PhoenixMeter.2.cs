@@ -70,13 +70,14 @@ namespace PhoenixLibrary
         }
 
         /// <summary>
-        /// Sizes the capture buffer to the meter's capacity and notes the sensor and sample rate
-        /// the run's samples will have.
+        /// Sizes the capture buffer to the meter's capacity and notes the sensor, units and sample
+        /// rate the run's samples will have: the units the program selected, not an import's.
         /// </summary>
         public void PrepareToStart()
         {
             InitializeBuffers();
             CaptureBuffer.Sensor_IsPyro = Meter.Sensor_IsPyro;
+            CaptureBuffer.SetUnits(Units.SelectedUnits);
             Meter.EstimateSampleRate(Meter.Decimation_Enabled ? Meter.DecimationRate : 1, 1);
             Timestamper.SamplePeriod = 1 / Meter.EstimatedSampleRate_Hz;
         }
@@ -104,7 +105,8 @@ namespace PhoenixLibrary
         public void Shutdown(Action saveSettings)
         {
             saveSettings();
-            Close();
+            // Through the meter: a program that is ending hears of no disconnection.
+            Meter.Close();
             // The acquisition may still be on its way out; the log is complete in any case.
             DataLogger.Close();
         }
@@ -128,7 +130,7 @@ namespace PhoenixLibrary
             {
                 Meter.Command(SCPI.Zero);
             }
-            catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException || e is MeterException)
+            catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException || e is UnauthorizedAccessException || e is MeterException)
             {
                 return true;
             }
@@ -155,7 +157,7 @@ namespace PhoenixLibrary
                 Meter.ReadSensorAndSettings();
                 return false;
             }
-            catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException || e is MeterException)
+            catch (Exception e) when (e is TimeoutException || e is IOException || e is InvalidOperationException || e is UnauthorizedAccessException || e is MeterException)
             {
                 // A meter that stops answering has not finished zeroing either.
                 return true;

@@ -38,6 +38,29 @@ namespace PhoenixTests
         }
 
         [Fact]
+        public void CloseReportsTheDisconnectionOnceForEachOpening()
+        {
+            var phoenixMeter = fixture.Open();
+            int disconnections = 0;
+            // As the program's handler does, the meter is closed again on the report.
+            phoenixMeter.MeterStatusChanged += (sender, status) =>
+            {
+                if (status == MeterStatus.Disconnected)
+                {
+                    disconnections++;
+                    phoenixMeter.Close();
+                }
+            };
+            phoenixMeter.Close();
+            phoenixMeter.Close();
+            Assert.Equal(1, disconnections);
+
+            phoenixMeter.Open(new Channel_SerialPort(fixture.PortName));
+            phoenixMeter.Close();
+            Assert.Equal(2, disconnections);
+        }
+
+        [Fact]
         public void SettingsReachTheMeterAndAreReadAtTheNextOpen()
         {
             var phoenixMeter = fixture.Open();
@@ -58,6 +81,57 @@ namespace PhoenixTests
             Assert.Equal(0.5, meter.TriggerLevel, 6);
             Assert.True(meter.AreaCorrection_Enabled && meter.AreaCorrectionIsDiameter);
             Assert.Equal(2, meter.AreaCorrectionValue);
+            meter.Close();
+        }
+
+        [Fact]
+        public void ASettingsFileBringsBackTheAreaCorrectionAsDiameterOrArea()
+        {
+            var phoenixMeter = fixture.Open();
+            var meter = phoenixMeter.Meter;
+            var serializer = new MeterSettingsSerializer(meter, phoenixMeter.PreviewBufferController, phoenixMeter.ErrorLogger);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".phocon");
+            Action<bool, double> setArea = (diameter, value) =>
+            {
+                meter.AreaCorrectionIsDiameter = false;
+                meter.AreaCorrectionValue = value;
+                meter.AreaCorrectionIsDiameter = diameter;
+            };
+            // 60 is outside the diameter limits, so the meter refuses diameter mode while it holds it.
+            foreach (bool diameter in new[] { true, false })
+            {
+                setArea(diameter, diameter ? 6 : 60);
+                serializer.Save(file);
+                setArea(!diameter, diameter ? 60 : 6);
+                serializer.Load(file);
+                Assert.Equal((diameter, diameter ? 6.0 : 60.0), (meter.AreaCorrectionIsDiameter, meter.AreaCorrectionValue));
+            }
+            Assert.Equal("", phoenixMeter.ErrorLogger.TranscriptBuffer.Contents);
+            File.Delete(file);
+            meter.Close();
+        }
+
+        [Fact]
+        public void ASettingThatEndsSnapshotModeShowsItEnded()
+        {
+            var meter = fixture.Open().Meter;
+            // The stand-in's high-speed channel has no auto range, so no range change ends it.
+            var changes = new Action[]
+            {
+                () => meter.OperatingMode = OperatingMode.Energy,
+                () => meter.HighSpeedChannel_IsSelected = false,
+                () => meter.Capacity = meter.SnapshotMaxCapacity + 1,
+            };
+            foreach (Action change in changes)
+            {
+                meter.OperatingMode = OperatingMode.Power;
+                meter.HighSpeedChannel_IsSelected = true;
+                meter.SelectedRange = 1;
+                meter.Capacity = 500;
+                meter.SnapshotModeEnabled = true;
+                change();
+                Assert.False(meter.SnapshotModeEnabled);
+            }
             meter.Close();
         }
 
