@@ -249,7 +249,11 @@ namespace PhoenixConnection
                     ShowOpenMeterException(portName, ex);
                 }
                 // Closing after a failed open resets the controls and raises OnMeterChanged with a
-                // null new meter.
+                // null new meter; a meter that did open is closed with no disconnect message.
+                if (PhoenixMeter.IsOpen)
+                {
+                    IgnoreNextMeterDisconnect = true;
+                }
                 CloseMeterPort();
                 return;
             }
