@@ -163,11 +163,14 @@ namespace PhoenixUpdater
         {
             WebResponse response = await request.GetResponseAsync();
 
+            // A server that ignores the range sends the whole file, which replaces the partial one.
+            FileMode mode = ((HttpWebResponse)response).StatusCode == HttpStatusCode.PartialContent ? FileMode.Append : FileMode.Create;
             using (Stream remoteStream = response.GetResponseStream())
             {
-                using (FileStream localFileStream = new FileStream(localPath,FileMode.Append))
+                using (FileStream localFileStream = new FileStream(localPath, mode))
                 {
-                    DownloadAndStoreBlocks(remoteStream, localFileStream, response.ContentLength);
+                    // The percentage counts the bytes already held as well as the ones sent.
+                    DownloadAndStoreBlocks(remoteStream, localFileStream, localFileStream.Length + response.ContentLength);
                 }
             }
             OnDownloadComplete();

@@ -70,6 +70,10 @@ namespace PhoenixUpdater
             {
                 UpdateSummary("No Versions Newer than "+CurrentVersion+" (what you have now)");
             }
+            else
+            {
+                UpdateSummary();
+            }
         }
 
         /******************************************************************************************/
