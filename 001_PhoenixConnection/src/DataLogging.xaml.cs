@@ -86,9 +86,10 @@ public partial class DataLogging : Window, ILocationAndSize
 
 	void Validate_Interval(object? Unused)
 	{
-		if (ValidDataLoggingInterval((int)LogInterval_Slider.Value) == false)
+		// The slider holds the interval negated, as Window_Loaded and Apply do.
+		if (ValidDataLoggingInterval(-(int)LogInterval_Slider.Value) == false)
 		{
-			LogInterval_Slider.Value = 10;
+			LogInterval_Slider.Value = -10;
 		}
 	}
 
@@ -98,7 +99,8 @@ public partial class DataLogging : Window, ILocationAndSize
 		MyG.Preferences.DataLogging.MaxFileLength = (int) MaxFileLength_UpDown.Value;
 		// Reverses the negation applied when the dialog was loaded.
 		MyG.Preferences.DataLogging.LogInterval = - (int) LogInterval_Slider.Value;
-		MyG.Preferences.DataLogging.Path = (String) Path.Content;
+		// The settings take the path too, as Window_Closing copies them into the preferences.
+		MyG.Settings.Path = MyG.Preferences.DataLogging.Path = (String) Path.Content;
 
 		if (MyG.Preferences.DataLogging.Enabled) { MyMeasure.Log.Start(); }
 		else { MyMeasure.Log.Stop();}

@@ -453,7 +453,7 @@ namespace PhoenixConnection
 
             if ((changes & PropertyChangedType.Wavelengths) != 0)
             {
-                OperatingRange_SetValue(Meter.SelectedRange);
+                ReloadWavelengthCombo();
             }
 
             if ((changes & PropertyChangedType.TriggerLevels) != 0)
@@ -463,7 +463,7 @@ namespace PhoenixConnection
 
             if ((changes & PropertyChangedType.OperationSettingsChanged) != 0)
             {
-                ReloadWavelengthCombo();
+                OperatingRange_SetValue(Meter.SelectedRange);
             }
         }
 

@@ -899,6 +899,7 @@ public partial class MainWindow : RibbonWindow, ILocationAndSize
 		SystemInfoMenuItem.Click -= SystemInfoMenuItem_Click;
 		// The ribbon checkbox is bound to the menu item's IsChecked, so the two stay in step.
 		SystemInfoVisible_Checkbox.SetBinding(RibbonCheckBox.IsCheckedProperty, MySource);
+		SystemInfoVisible_Checkbox.Click -= SystemInfoMenuItem_Click;
 		SystemInfoVisible_Checkbox.Click += SystemInfoMenuItem_Click;
 	}
 
@@ -910,7 +911,7 @@ public partial class MainWindow : RibbonWindow, ILocationAndSize
 		}
 
 		var MySource = new Binding("IsChecked") { Source = SystemInfoMenuItem };
-		SystemInfoMenuItem.Unchecked -= SystemInfoMenuItem_Click;
+		SystemInfoMenuItem.Checked -= SystemInfoMenuItem_Click;
 		SystemInfoVisible_Checkbox.SetBinding(RibbonCheckBox.IsCheckedProperty, MySource);
 		SystemInfoMenuItem.Checked += SystemInfoMenuItem_Click;
 	}

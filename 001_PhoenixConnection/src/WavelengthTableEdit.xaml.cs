@@ -33,7 +33,7 @@ public partial class WavelengthTableEdit : Window, ILocationAndSize
 		}
 		catch (Exception MyException)
 		{
-			MyException.ToString();
+			MessageBox.Show(MyException.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
 		}
 
 		MyWavelengthTable.Properties.Enabled = false;
@@ -67,9 +67,6 @@ public partial class WavelengthTableEdit : Window, ILocationAndSize
 
 		// Save window position
 		MyWindows.SaveAllNow();
-
-		// Cleanup
-		MyWavelengthTable.DisposeTable();
 	}
 
 	void CreateNewWavelength(object Unused1, RoutedEventArgs Unused2)
