@@ -410,7 +410,7 @@ namespace PhoenixControlLibrary
 			}
 			else
 			{
-				PeriodLabel.Text = RawPeriod.ToString() + " µS";
+				PeriodLabel.Text = String.Format("{0:f0} µS", raw);
 			}
 		}
 

@@ -56,7 +56,7 @@ It should be launched with a ShowDialog method.
       Handshake.None,
       Handshake.RequestToSend,
       Handshake.XOnXOff,
-      Handshake.XOnXOff
+      Handshake.RequestToSendXOnXOff
     };
 
 

@@ -186,8 +186,8 @@ namespace PhoenixControlLibrary
         //--------------------------------------------------------------------------------
         private double ParsePercent(string text)
         {
-            // when parsing, it doesn't care, but store the value as a ratio
-            return double.Parse(RemovePercents(text)) / 100;
+            // Read as Percentage_Validate reads it, and stored as a ratio
+            return ScaleFactor.Parse(RemovePercents(text)) / 100;
         }
         //--------------------------------------------------------------------------------
         private string FormatPercent(double value)
@@ -197,8 +197,7 @@ namespace PhoenixControlLibrary
         //--------------------------------------------------------------------------------
         private double ParseLevel(string text)
         {
-            // Level text goes through ScaleFactor, while percent text goes through double.Parse.
-            // The two forms are not interchangeable.
+            // Level text goes through ScaleFactor, as percent text does once its "%" is removed.
             return ScaleFactor.Parse(text);
         }
         //--------------------------------------------------------------------------------
@@ -247,7 +246,7 @@ namespace PhoenixControlLibrary
         private void UpperPercent_Accept(object sender, AcceptEventArgs e)
         {
             // For example, "25%" is stored as 0.25. This assumes Percentage_Validate has already
-            // approved the text, because double.Parse throws on malformed input.
+            // approved the text, because ScaleFactor.Parse throws on malformed input.
             Options.UpperPercent = ParsePercent(e.Text);
             // Recalculation is not started here. The property setter reaches OptionsChanged
             // through the PropertyChanged filter.

@@ -47,7 +47,7 @@ namespace PhoenixControlLibrary
         private void Window_Closing( object sender, System.ComponentModel.CancelEventArgs e )
         {
             // Closing only hides the window, so the same instance and its buffer subscription stay
-            // alive; Shutdown removes this handler to allow a real close.
+            // alive; Shutdown removes this handler and the subscription to allow a real close.
             Hide();
             e.Cancel = true;
         }
@@ -57,6 +57,7 @@ namespace PhoenixControlLibrary
         {
             // Set before closing so that queued TextAdded calls that run afterwards do nothing.
             ShuttingDown = true;
+            TranscriptBuffer.TextAdded -= Invoke_Buffer_TextAdded;
             Closing -= Window_Closing;
             Close();
         }
@@ -92,17 +93,13 @@ namespace PhoenixControlLibrary
             {
                 return;
             }
-            // While hidden, text is skipped unless ShowWhenTextAdded is set; skipped text stays in
-            // the buffer and is reloaded on the next Loaded.
+            // While hidden, text is still added to the box, since Loaded runs only once; with
+            // ShowWhenTextAdded set, the window is shown too.
             if ( !IsVisible )
             {
                 if ( ShowWhenTextAdded )
                 {
                     Show();
-                }
-                else
-                {
-                    return;
                 }
             }
             Transcript.AppendText( text );

@@ -133,12 +133,13 @@ namespace PhoenixControlLibrary
         }
 
         /// <summary>
-        /// Removes every annotation, including the selection, tracker and pulse markers.
-        /// SelectionAnnotationsAdded and TrackerAnnotationsAdded are left unchanged.
+        /// Removes every annotation, including the selection, tracker and pulse markers, so
+        /// SelectionAnnotationsAdded and TrackerAnnotationsAdded are cleared too.
         /// </summary>
         public void ClearAllAnnotations()
         {
             Chart.Annotations.Clear();
+            SelectionAnnotationsAdded = TrackerAnnotationsAdded = false;
         }
         #endregion
 
@@ -301,7 +302,7 @@ namespace PhoenixControlLibrary
             LeftCursor.Value = selectionStart;
             RightCursor.Value = selectionEnd;
             // These start at the extremes so the first measurement in the slice replaces both. If
-            // the slice is empty, they reach BufferBounds.Set unchanged.
+            // the slice is empty, or there is no buffer, the visible range is taken instead.
             Double bottom = Double.MaxValue;
             Double top = Double.MinValue;
             // set the bottom and top lines to the min and max within the selection range
@@ -320,6 +321,11 @@ namespace PhoenixControlLibrary
                 }
                 BottomCursor.Value = bottom;
                 TopCursor.Value = top;
+            }
+            if (bottom > top)
+            {
+                bottom = initialAxisBounds.Lower;
+                top = initialAxisBounds.Upper;
             }
             // The computed selection is stored in BufferBounds and then copied back to the
             // annotations, so the two stay identical.

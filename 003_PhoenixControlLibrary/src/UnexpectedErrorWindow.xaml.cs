@@ -103,9 +103,8 @@ namespace PhoenixControlLibrary
 			// then.
 			if (dialog.ShowDialog().Value)
 			{
-				// The report is written to the suggested desktop path, so a name or folder chosen
-				// in the dialog does not change where it goes.
-				string targetPathname = defaultPathname;            // Default on-desktop filename
+				// The name and folder chosen in the dialog, the suggested ones by default.
+				string targetPathname = dialog.FileName;
 				using (var s = File.CreateText(targetPathname))
 				{
 					s.WriteLine(DateTime.Now.ToString());
@@ -113,15 +112,15 @@ namespace PhoenixControlLibrary
 					s.WriteLine("Type: " + Exception.GetType().ToString());
 					s.WriteLine("Message: " + Exception.Message);
 					s.WriteLine("Traceback:");
-					// Indents every stack frame by one tab, splitting on CRLF; a null StackTrace,
-					// as on an exception that was never thrown, would throw here.
-					s.WriteLine("\t" + Exception.StackTrace.Replace("\r\n", "\r\n\t"));  // assume \r\n
+					// Indents every stack frame by one tab, splitting on CRLF; an exception that was
+					// never thrown has no StackTrace and writes an empty line.
+					s.WriteLine("\t" + Exception.StackTrace?.Replace("\r\n", "\r\n\t"));  // assume \r\n
 					if (Exception.InnerException != null)
 					{
 						// Only the first inner exception is written; deeper nesting is left out.
 						s.WriteLine("\nInner Exception:\n\t" + Exception.InnerException.GetType().ToString() + "\n\tMessage:" + Exception.InnerException.Message + "\n");
 					s.WriteLine("\tTraceback:");
-						s.WriteLine("\t\t" + Exception.InnerException.StackTrace.Replace("\r\n", "\r\n\t\t"));  // assume \r\n
+						s.WriteLine("\t\t" + Exception.InnerException.StackTrace?.Replace("\r\n", "\r\n\t\t"));  // assume \r\n
 					}
 				}
 				// Disabled after one save so the same report is not written twice to the same

@@ -70,6 +70,7 @@ namespace PhoenixControlLibrary.Annotations
 
         public void OnMoved()
         {
+            WasMoved = false;
             if (Moved != null) Moved(this);
         }
         #endregion
@@ -95,6 +96,8 @@ namespace PhoenixControlLibrary.Annotations
                 Slave.Move(dateTime, measurement);
             }
             OnMove(dateTime, measurement);
+            // Set until OnMoved, so a partner pushed by a drag is told of it when the drag ends.
+            WasMoved = true;
         }
 
         public void OnMove(DateTime dateTime, double level)

@@ -52,12 +52,12 @@ namespace PhoenixControlLibrary.Scaling
         {
             get
             {
-                return Panel.IsVisible;
+                // The panel's own Visibility, so a hidden ancestor or a window not yet shown does
+                // not count as the panel being hidden.
+                return Panel.Visibility == Visibility.Visible;
             }
             set
             {
-                // Reads Panel.IsVisible, which is also false when an ancestor is hidden, so a set
-                // can go ahead even when Visibility is already Visible.
                 if (IsVisible != value)
                 {
                     Panel.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
