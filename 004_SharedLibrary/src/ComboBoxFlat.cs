@@ -13,7 +13,9 @@ namespace SharedLibrary
         public void Reload(object[] items, object selected=null)
         {
             // Items must be empty before ItemsSource is assigned, because WPF rejects ItemsSource
-            // while Items holds entries.
+            // while Items holds entries; a previous ItemsSource is released first, as Items cannot
+            // be cleared while one is in use.
+            ItemsSource = null;
             Items.Clear();
             ItemsSource = items;
             if (selected!=null)

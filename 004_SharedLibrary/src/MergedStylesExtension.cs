@@ -16,8 +16,8 @@ namespace SharedLibrary
         {
             if (MergeStyle == null)
                 return BasedOn;
-			// BasedOn must be set when MergeStyle is given, because its TargetType is read here.
-			var result = new Style(BasedOn.TargetType, BasedOn);
+			// Without BasedOn, the merged style targets what MergeStyle targets.
+			var result = new Style(BasedOn?.TargetType ?? MergeStyle.TargetType, BasedOn);
             MergeWithStyle(result, MergeStyle);
             return result;
         }

@@ -1,6 +1,7 @@
 namespace SharedLibrary
 {
     using System;
+    using System.Collections.Generic;
     using System.Diagnostics;
     using System.Diagnostics.CodeAnalysis;
     using System.Windows;
@@ -123,9 +124,9 @@ namespace SharedLibrary
     public class ShowBusyNesting : ShowBusy
     {
         /// <summary>
-        /// Supports tracking how many times Show() has been called without a corresponding Hide()
+        /// Supports tracking, for each element, how many times Show() has been called without a corresponding Hide()
         /// </summary>
-        protected static int NestingLevel;
+        protected static readonly Dictionary<FrameworkElement, int> NestingLevels = new Dictionary<FrameworkElement, int>();
         /// <summary>
         /// Initializes a new instance of the ShowBusyNesting class.
         /// </summary>
@@ -138,8 +139,7 @@ namespace SharedLibrary
         /// </summary>
         public override void Dispose()
         {
-            // Skips the base NotReally check and always decrements the count, since every instance
-            // incremented it in Show.
+            // Hide decrements the element's count, which Show raised.
             this.Hide();
         }
         /// <summary>
@@ -147,9 +147,12 @@ namespace SharedLibrary
         /// </summary>
         public override void Show()
         {
-            // The count is static, so it is shared by every nesting instance across all elements,
-            // and it is raised even for no-op instances.
-            NestingLevel++;
+            // Each element has its own count, so nested scopes on other elements restore their own;
+            // a no-op instance counts nothing.
+            if (this.NotReally == false)
+            {
+                NestingLevels[this.FrameworkElement] = NestingLevels.GetValueOrDefault(this.FrameworkElement) + 1;
+            }
             base.Show();
         }
         /// <summary>
@@ -157,12 +160,23 @@ namespace SharedLibrary
         /// </summary>
         public override void Hide()
         {
-            // Only the exit that brings the count back to zero or below restores the cursor and
-            // element; for example, after two Shows the first Hide leaves the count at 1 and the
-            // state unchanged.
-            if (--NestingLevel <= 0)
+            if (this.NotReally == true)
             {
+                return;
+            }
+
+            // Only the exit that brings the element's count back to zero or below restores the
+            // cursor and element; for example, after two Shows the first Hide leaves the count at 1
+            // and the state unchanged.
+            int level = NestingLevels.GetValueOrDefault(this.FrameworkElement) - 1;
+            if (level <= 0)
+            {
+                NestingLevels.Remove(this.FrameworkElement);
                 base.Hide();
+            }
+            else
+            {
+                NestingLevels[this.FrameworkElement] = level;
             }
         }
     }
@@ -245,9 +259,8 @@ namespace SharedLibrary
                 return;
             }
 
-            // This assumes StopWhenIdle has already created the timer; calling Stop before Dispose
-            // on an active instance would find the timer null.
-            this.DispatcherTimer.Stop();
+            // The timer exists only once Dispose has started it.
+            this.DispatcherTimer?.Stop();
             this.Hide();
         }
         /// <summary>
@@ -262,12 +275,11 @@ namespace SharedLibrary
 
             this.Dispose();
 
-            // Yields to the dispatcher until the timer has stopped itself, so queued work and the
-            // timer ticks can still run while the caller waits.
-            while (this.DispatcherTimer.IsEnabled)
-            {
-                Dispatcher.Yield();
-            }
+            // Runs the dispatcher until the timer has stopped itself, so queued work and the timer
+            // ticks can still run while the caller waits.
+            var frame = new DispatcherFrame();
+            this.DispatcherTimer.Tick += (sender, e) => frame.Continue = this.DispatcherTimer.IsEnabled;
+            Dispatcher.PushFrame(frame);
         }
         /// <summary>
         /// When the UI dispatcher is idle call Hide after the idle timeout is up to stop showing so
@@ -325,7 +337,10 @@ namespace SharedLibrary
         protected double GetTotal()
         {
             // CPU Time
-            return Process.GetCurrentProcess().TotalProcessorTime.TotalSeconds;
+            using (var process = Process.GetCurrentProcess())
+            {
+                return process.TotalProcessorTime.TotalSeconds;
+            }
         }
         /// <summary>
         /// Note that ShowBusy is a very low level class, so it cannot safely 
