@@ -96,7 +96,7 @@ namespace PhoenixControlLibrary.Annotations
                 Slave.Move(dateTime, measurement);
             }
             OnMove(dateTime, measurement);
-            // Set until OnMoved, so a partner pushed by a drag is told of it when the drag ends.
+            // Set until OnMoved, as PartnerCollection.OnMoved reads it.
             WasMoved = true;
         }
 
