@@ -1,4 +1,4 @@
-// Stands in for the update server at Updater.UpdateRoot (002_PhoenixUpdater/src/Updater.cs).
+// Stands in for the update server at Updater.UpdateRoot (PhoenixUpdater/src/Updater.cs).
 // GET /lsm/list/ answers one line per file of the served folder, "size<TAB>name"; GET /lsm/<name>
 // answers that file, from the offset of a Range header when DownloadManager resumes with AddRange.
 // The updater reaches it as its HTTP proxy, so request URIs come in absolute form.
