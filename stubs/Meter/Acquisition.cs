@@ -1,5 +1,5 @@
 // Stands in for the meter: its runs, records, polling and zeroing, as the acquisition commands at
-// the top of 005_PhoenixLibrary/src/SCPI.2.cs define them. The samples are computed from the
+// the top of PhoenixLibrary/src/SCPI.2.cs define them. The samples are computed from the
 // settings when the program asks for them: a level at half the full scale with 1% noise; in energy
 // mode a pulse of that energy every 10 ms; in LPEM mode a pulse a second, whose energy is worked
 // out over 0.3 s. In the trigger modes the beam is on for the last 0.3 s of every 0.5 s, so that

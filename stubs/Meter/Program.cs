@@ -1,5 +1,5 @@
 // Stands in for the meter: a device on a serial line that answers the command set documented at
-// the top of 005_PhoenixLibrary/src/SCPI.cs, keeping real state. Run it as
+// the top of PhoenixLibrary/src/SCPI.cs, keeping real state. Run it as
 //   MeterStandIn <serial port> [--sensor NONE|THERMO|PMPRO|PYRO|OPTICAL|QUAD]
 // It prints "Listening on <port>" once the port is open, and ends when the line goes away.
 //
