@@ -204,7 +204,7 @@ namespace SharedLibrary
         /// <summary>
         /// For simple performance measuring
         /// </summary>
-        protected TimeSpan Elapsed = new TimeSpan(0);
+        protected TimeSpan Elapsed = TimeSpan.Zero;
 
         /// <summary>
         /// Initializes a new instance of the ShowBusyUntilIdle class.
