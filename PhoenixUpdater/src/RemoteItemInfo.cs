@@ -49,7 +49,7 @@ namespace PhoenixUpdater
         /// <summary>
         /// True if this is actually an executable.
         /// </summary>
-        public bool IsExecutable{get{return Filename.ToLower().EndsWith(".exe");}}
+        public bool IsExecutable{get{return Filename.ToLower().EndsWith(ExeExtension);}}
         /******************************************************************************************/
         /// <summary>
         /// Compare the version of this to the one passed in.
