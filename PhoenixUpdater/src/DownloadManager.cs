@@ -207,7 +207,7 @@ namespace PhoenixUpdater
         private void CalculateAndRaisePercentage(long sizeDownloaded, long totalSize)
         {
             BytesLoaded = sizeDownloaded;
-            Percentage = Math.Round((double)sizeDownloaded / (double)totalSize * 100, 2);
+            Percentage = Math.Round((double)sizeDownloaded / totalSize * 100, 2);
             OnReportProgress();
         }
 
