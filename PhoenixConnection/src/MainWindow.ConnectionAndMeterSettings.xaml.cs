@@ -132,7 +132,7 @@ namespace PhoenixConnection
         protected void DetachBuffer()
         {
             TrendPanel.ClearDatasource();
-            TrendPanel.AttachCaptureBuffer((CaptureBuffer)null);
+            TrendPanel.AttachCaptureBuffer(null);
         }
         protected void AttachCaptureBuffer()
         {

@@ -126,17 +126,17 @@ namespace PhoenixConnection
             {
                 ErrorLogger.ReportError("Load Meter Settings Exception: {0}", e.Message);
             }
-            ((ScaleManagerVertical)TrendPanel.ScaleManagerHorizontal).LoadSettings(MeterSettingsSerializer.ScaleManagerHorizontal_Settings);
+            TrendPanel.ScaleManagerHorizontal.LoadSettings(MeterSettingsSerializer.ScaleManagerHorizontal_Settings);
             TrendPanel.ScaleManagerVertical.LoadSettings(MeterSettingsSerializer.ScaleManagerVertical_Settings);
-            ((ScaleManagerVertical)TuningPanel.ScaleManagerTuning).LoadSettings(MeterSettingsSerializer.ScaleManagerTuning_Settings);
+            TuningPanel.ScaleManagerTuning.LoadSettings(MeterSettingsSerializer.ScaleManagerTuning_Settings);
         }
 
         public void SaveSettingsToFile(string filename)
         {
             var MeterSettingsSerializer = new MeterSettingsSerializer(Meter, PreviewBufferController, ErrorLogger);
-            MeterSettingsSerializer.ScaleManagerHorizontal_Settings = ((ScaleManagerVertical)TrendPanel.ScaleManagerHorizontal).SaveSettings();
+            MeterSettingsSerializer.ScaleManagerHorizontal_Settings = TrendPanel.ScaleManagerHorizontal.SaveSettings();
             MeterSettingsSerializer.ScaleManagerVertical_Settings = TrendPanel.ScaleManagerVertical.SaveSettings();
-            MeterSettingsSerializer.ScaleManagerTuning_Settings = ((ScaleManagerVertical)TuningPanel.ScaleManagerTuning).SaveSettings();
+            MeterSettingsSerializer.ScaleManagerTuning_Settings = TuningPanel.ScaleManagerTuning.SaveSettings();
             try
             {
                 MeterSettingsSerializer.Save(filename);
