@@ -405,8 +405,6 @@ namespace PhoenixConnection
 
         public void RefreshStatistics()
         {
-            var watch = Stopwatch.StartNew();
-
             // Rebuilds from scratch: LPEM mode uses the energy records, other modes the full
             // capture buffer.
             Statistics.Clear();
@@ -425,8 +423,6 @@ namespace PhoenixConnection
 
         public void RefreshHistogram(CaptureBuffer buffer)
         {
-            var watch = Stopwatch.StartNew();
-
             HistogramPanel.AttachCaptureBuffer(buffer);
         }
 

@@ -136,7 +136,6 @@ namespace PhoenixConnection
         }
         protected void AttachCaptureBuffer()
         {
-            Stopwatch watch = Stopwatch.StartNew();
             TrendPanel.AttachCaptureBuffer(CaptureBuffer);
             MainViewModel.Update(CaptureBuffer);
             StatisticsPanel.AttachCaptureBuffer(CaptureBuffer);
@@ -148,9 +147,7 @@ namespace PhoenixConnection
         {
             Stopwatch watch = Stopwatch.StartNew();
             TrendPanel.AttachPreviewBuffer(PreviewBuffer);
-            TimeSpan span = watch.Elapsed;
-            int ms = span.Milliseconds;
-            double seconds = span.TotalSeconds;
+            double seconds = watch.Elapsed.TotalSeconds;
             // If attaching the preview took longer than the update period (but no more than 5 s),
             // the period is raised to 110% of that time. Example: period 0.5 s and attach takes
             // 0.8 s gives a new period of 0.88 s. Attaches over 5 s leave the period unchanged.

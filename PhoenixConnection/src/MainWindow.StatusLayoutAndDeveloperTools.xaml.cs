@@ -599,7 +599,7 @@ namespace PhoenixConnection
                 case DialogSelection.About:
                     {
                         AboutWindow window = new AboutWindow();
-                        var ok = window.ShowDialog();
+                        window.ShowDialog();
                     }
                 break;
                 case DialogSelection.DataLogging:

@@ -107,8 +107,6 @@ namespace PhoenixConnection
         {
             ComboBox combo = sender as ComboBox;
 
-            string text = ((combo == null) ? "" : combo.Text) + e.Text;
-
             // Any typed character marks the combo as having uncommitted text.
             WavelengthCombo_SetPending(combo);
         }
