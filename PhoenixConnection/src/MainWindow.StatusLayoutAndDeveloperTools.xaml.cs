@@ -64,7 +64,7 @@ namespace PhoenixConnection
         {
             if (sender is RibbonCheckBox item)
             {
-                uint mask = (item.Tag == null) ? 0x3FFu : FromDevice.Hex(item.Tag as string);
+                uint mask = (item.Tag == null) ? (uint)SystemFaultBits.All : FromDevice.Hex(item.Tag as string);
                 if (item.IsChecked == true) Device.FakeSystemFaults_AsUInt |=    mask;      // Include the bit specified by the tag
                 else                        Device.FakeSystemFaults_AsUInt &= ~  mask;      // Exclude the bit specified by the tag
             }
