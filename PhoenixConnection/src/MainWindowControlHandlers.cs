@@ -423,10 +423,10 @@ namespace PhoenixConnection
         /// </summary>
         private string PulseEnergyWindow_Validate(string text)
         {
-            uint r;
-            string msg = Validate.UInt_GZ(text, out r);
+            uint window;
+            string msg = Validate.UInt_GZ(text, out window);
             if (msg != null) return msg;
-            else if (r >= 25 && r <= 10000000) return null;
+            else if (window >= 25 && window <= 10000000) return null;
             else return string.Format("Window must be {0} thru {1}", 25, 10000000);
         }
 
