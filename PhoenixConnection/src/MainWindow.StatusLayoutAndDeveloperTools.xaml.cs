@@ -296,7 +296,7 @@ namespace PhoenixConnection
                 var parts = value.Split(LayoutState_Separator_Char);
                 // With fewer than three parts the whole value is ignored and the layout stays as
                 // it was; parts beyond the third are ignored.
-                if (parts.Length >= 3)
+                if (parts.Length >= LayoutFieldCount)
                 {
                     // Parts are picked by PanelOrdinal, so its values must match the join order in
                     // the getter: Statistics 0, Measurements 1, Graphics 2.
