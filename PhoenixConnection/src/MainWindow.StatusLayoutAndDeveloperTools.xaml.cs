@@ -64,7 +64,7 @@ namespace PhoenixConnection
         {
             if (sender is RibbonCheckBox item)
             {
-                uint mask = (item.Tag == null) ? 0x3FFu : FromDevice.Hex(item.Tag as string);
+                uint mask = (item.Tag == null) ? (uint)SystemFaultBits.All : FromDevice.Hex(item.Tag as string);
                 if (item.IsChecked == true) Device.FakeSystemFaults_AsUInt |=    mask;      // Include the bit specified by the tag
                 else                        Device.FakeSystemFaults_AsUInt &= ~  mask;      // Exclude the bit specified by the tag
             }
@@ -296,7 +296,7 @@ namespace PhoenixConnection
                 var parts = value.Split(LayoutState_Separator_Char);
                 // With fewer than three parts the whole value is ignored and the layout stays as
                 // it was; parts beyond the third are ignored.
-                if (parts.Length >= 3)
+                if (parts.Length >= LayoutFieldCount)
                 {
                     // Parts are picked by PanelOrdinal, so its values must match the join order in
                     // the getter: Statistics 0, Measurements 1, Graphics 2.
@@ -599,7 +599,7 @@ namespace PhoenixConnection
                 case DialogSelection.About:
                     {
                         AboutWindow window = new AboutWindow();
-                        var ok = window.ShowDialog();
+                        window.ShowDialog();
                     }
                 break;
                 case DialogSelection.DataLogging:
