@@ -44,10 +44,10 @@ namespace PhoenixControlLibrary
         {
             // AddedItems is assumed to hold at least one item; a selection change that only
             // removes items would throw here.
-            TargetZoomOption znv = e.AddedItems[0] as TargetZoomOption;
-            if (znv != null)
+            TargetZoomOption zoomOption = e.AddedItems[0] as TargetZoomOption;
+            if (zoomOption != null)
             {
-                ZoomFactor = znv.Value;
+                ZoomFactor = zoomOption.Value;
             }
         }
 
