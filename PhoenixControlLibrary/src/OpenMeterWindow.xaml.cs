@@ -75,10 +75,10 @@ If the user makes a selection SelectedPortName will reflect that choice.")]
     /// </summary>
     public string PortCombo_SelectedItem_AsPortName {
       get {
-        var portName = PortCombo.SelectedItem as ComPortInfo;
-        if (portName == null) 
+        var portInfo = PortCombo.SelectedItem as ComPortInfo;
+        if (portInfo == null) 
           return null;
-        return portName.PortName;
+        return portInfo.PortName;
         }
     }
 
@@ -142,7 +142,7 @@ which will return true iff the user makes a selection.")]
       }
 
     private void PortCombo_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-      string xxx = PortCombo_SelectedItem_AsPortName;
+      string portName = PortCombo_SelectedItem_AsPortName;
       }
 
     private void SelectButton_Click(object sender, RoutedEventArgs e) {
