@@ -34,9 +34,9 @@ namespace PhoenixControlLibrary
                 bool capacityValid = Meter.Capacity <= Meter.SnapshotMaxCapacity;
                 // Unsaved data counts as a problem only when a buffer exists and has unsaved
                 // samples; with no buffer the row shows None.
-                bool unsavedDataValid = (captureBuffer != null) && captureBuffer.HasUnsavedData;
+                bool hasUnsavedData = (captureBuffer != null) && captureBuffer.HasUnsavedData;
                 AddItem( CapacityActionCell, capacityValid, String.Format( "Decrease Data Capacity to {0}", Meter.SnapshotMaxCapacity ) );
-                AddItem( UnsavedDataActionCell, !unsavedDataValid, String.Format( "Discard {0} unsaved data samples", captureBuffer != null ? captureBuffer.Count : 0 ) );
+                AddItem( UnsavedDataActionCell, !hasUnsavedData, String.Format( "Discard {0} unsaved data samples", captureBuffer != null ? captureBuffer.Count : 0 ) );
             }
 
             this.CenterOnMain();
