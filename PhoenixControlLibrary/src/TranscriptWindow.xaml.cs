@@ -196,7 +196,7 @@ namespace PhoenixControlLibrary
 
         private void Transcript_ContextMenuOpening( object sender, ContextMenuEventArgs e )
         {
-            CopySelection2.IsEnabled = Transcript.SelectionLength != 0;
+            TranscriptCopySelection.IsEnabled = Transcript.SelectionLength != 0;
         }
 
         private void CommandEntry_ContextMenuOpening( object sender, ContextMenuEventArgs e )
