@@ -73,13 +73,13 @@ namespace PhoenixControlLibrary.Scaling
 
 		protected void OnUpdateControls()
 		{
-			var selectedMinimum = ScaleOptions.GetMinimumOptions();     			
+			var minimumOptions = ScaleOptions.GetMinimumOptions();     			
 		 	// GetMinimumOptions keeps only values below the selected maximum, so the two combos
 		 	// can never offer a crossed pair.
-		 	MinimumCombo.SetOptions(selectedMinimum);					// but only the ones less than maximum
+		 	MinimumCombo.SetOptions(minimumOptions);					// but only the ones less than maximum
 			
-			var selectedMaximum = ScaleOptions.GetMaximumOptions();   			
-		 	MaximumCombo.SetOptions(selectedMaximum);					// but only the ones more than minimum
+			var maximumOptions = ScaleOptions.GetMaximumOptions();   			
+		 	MaximumCombo.SetOptions(maximumOptions);					// but only the ones more than minimum
 
 			// The callback runs after both combos are refreshed, so it sees the final lists; null
 			// means no callback.
