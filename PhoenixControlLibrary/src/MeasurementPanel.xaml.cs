@@ -345,7 +345,7 @@ namespace PhoenixControlLibrary
 				Measurement = Statistics.Maximum; break;
 			}
 			SetIndicators(Statistics);
-			SetValue((double)Measurement);
+			SetValue(Measurement);
 		}
 
 		[NoIo]

@@ -70,7 +70,7 @@ namespace PhoenixControlLibrary
                 {
                     return null;
                 }
-                return new BufferPosition { X = IntersectSymbol.X, Y = (double)IntersectSymbol.Y };
+                return new BufferPosition { X = IntersectSymbol.X, Y = IntersectSymbol.Y };
             }
         }
         #endregion
