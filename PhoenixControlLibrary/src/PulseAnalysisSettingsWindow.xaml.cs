@@ -267,8 +267,7 @@ namespace PhoenixControlLibrary
         //--------------------------------------------------------------------------------
         private void MaximumThreshold_Accept(object sender, AcceptEventArgs e)
         {
-            var level = ParseLevel(e.Text);
-            Options.MaximumThreshold = level;
+            Options.MaximumThreshold = ParseLevel(e.Text);
             UpdateNumbers();
         }
         //--------------------------------------------------------------------------------

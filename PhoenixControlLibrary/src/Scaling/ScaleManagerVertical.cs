@@ -142,10 +142,9 @@ namespace PhoenixControlLibrary.Scaling
 		//  Provide validation for specification of new values in ComboBoxEditor
 		void Combo_Validate(object sender, ValidateEventArgs e)
 		{
-			var text = e.Text;
 			double value;
 			// Only checks the text parses; range against the other combo is not checked here.
-			e.IsValid = DoubleValue.ConvertWithSuffix(text, out value, out e.Diagnostic);
+			e.IsValid = DoubleValue.ConvertWithSuffix(e.Text, out value, out e.Diagnostic);
 		}
 
 		//  Provide new value in ComboBoxEditor
