@@ -262,8 +262,8 @@ namespace PhoenixControlLibrary.Scaling
 		
 		public override void Reset()
 		{
-			SelectedMinimum = 0;
-			SelectedMaximum = double.PositiveInfinity;
+			SelectedMinimum = MinimumAuto;
+			SelectedMaximum = MaximumAuto;
 		}
 
 		public void SetRangeTable(RangeTable rangeTable)
