@@ -473,7 +473,6 @@ namespace PhoenixControlLibrary
 
         public void ClearPulseAnnotations()
         {
-            Stopwatch swPulse = Stopwatch.StartNew();
             AnnotationsRemoveType(typeof(IPulseAnalysisMarker));
         }
 
@@ -484,7 +483,6 @@ namespace PhoenixControlLibrary
         public void UpdatePulseAnnotations()
         {
             ClearPulseAnnotations();
-            Stopwatch swPulse = Stopwatch.StartNew();
             if (!PulseAnalysisOptions.PulseAnalysisEnabled)
             {
                 return;
@@ -609,7 +607,6 @@ namespace PhoenixControlLibrary
                 return;
             }
 
-            Stopwatch swattach = Stopwatch.StartNew();
             UpperAreaSeries.ItemsSource = source;
             // Without Computations the baseline is taken as 0, so the middle series lies on the
             // zero line.
